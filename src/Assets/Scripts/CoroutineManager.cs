@@ -1,0 +1,36 @@
+using System.Collections;
+
+using UnityEngine;
+
+public class CoroutineManager : MonoBehaviour
+{
+    static CoroutineManager _instance;
+
+    private CoroutineManager()
+    {
+        _instance = this;
+    }
+
+    public static CoroutineManager Instance
+    {
+        get { return _instance; }
+    }
+
+    public static Coroutine Create(IEnumerator routine)
+    {
+        var c =_instance.StartCoroutine(routine);
+        return c;
+    }
+
+    public static void StopAll()
+    {
+        _instance.StopAllCoroutines();
+    }
+
+    public static void Stop(Coroutine coroutine)
+    {
+        if(coroutine == null) return;
+        
+        _instance.StopCoroutine(coroutine);
+    }
+}

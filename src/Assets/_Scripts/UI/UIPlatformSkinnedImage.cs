@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UIPlatfromSkinnedImage : MonoBehaviour 
+{
+	public Sprite AndroidSprite = null;
+	public Sprite IosSprite = null;
+	
+	private void Start()
+	{
+		GetComponent<Image>().sprite = AndroidSprite;
+	}
+}

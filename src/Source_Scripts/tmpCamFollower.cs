@@ -1,0 +1,4 @@
+[UnityEngine.ExecuteInEditMode]
+public class tmpCamFollower : UnityEngine.MonoBehaviour
+{
+}

@@ -1,0 +1,4 @@
+[UnityEngine.ExecuteInEditMode]
+public class tmpPlayersPos : UnityEngine.MonoBehaviour
+{
+}
