@@ -1,0 +1,46 @@
+// Stand-in of Unity's UnityEvent and UnityAction: runtime listeners, invoked in the order they were added.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        List<Delegate> listeners;
+        internal void Add(Delegate d) { if (d != null) (listeners ?? (listeners = new List<Delegate>())).Add(d); }
+        internal void Remove(Delegate d) { if (listeners != null) listeners.Remove(d); }
+        // As Unity: the listeners present when Invoke starts are the ones called.
+        internal Delegate[] Snapshot() { return listeners == null ? new Delegate[0] : listeners.ToArray(); }
+        public void RemoveAllListeners() { if (listeners != null) listeners.Clear(); }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) { Add(call); }
+        public void RemoveListener(UnityAction call) { Remove(call); }
+        public void Invoke() { foreach (UnityAction d in Snapshot()) d(); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { Remove(call); }
+        public void Invoke(T0 arg0) { foreach (UnityAction<T0> d in Snapshot()) d(arg0); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call) { Add(call); }
+        public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
+        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> d in Snapshot()) d(arg0, arg1); }
+    }
+}
