@@ -261,7 +261,7 @@ public class GameController : MonoBehaviour
         {
             InitNotSoImportantStuff();
         }
-        TotalRowsPassedCount = PlayerPrefs.GetInt("TotalRowsPassedCount", 0);
+        TotalRowsPassedCount = PlayerPrefsX.GetLong("TotalRowsPassedCount", 0);
     }
     
     public void InitNotSoImportantStuff()

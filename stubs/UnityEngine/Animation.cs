@@ -25,7 +25,6 @@ namespace UnityEngine
 
         // Unity derives the length from the clip's curves; here the scene sets it.
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool isLooping { get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; } }
 
@@ -50,20 +49,6 @@ namespace UnityEngine
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
-    public struct AnimatorStateInfo
-    {
-        internal int hash, fullHash;
-        internal float time, len;
-        internal bool looping;
-
-        public int shortNameHash { get { return hash; } }
-        public int fullPathHash { get { return fullHash; } }
-        public float length { get { return len; } }
-        public bool loop { get { return looping; } }
-        public float normalizedTime { get { return len > 0f ? time / len : 0f; } }
-        public bool IsName(string name) { int h = Animator.StringToHash(name); return h == hash || h == fullHash; }
-    }
-
     public class Animator : Behaviour
     {
         RuntimeAnimatorController m_Controller;
@@ -71,7 +56,6 @@ namespace UnityEngine
         AnimatorUpdateMode m_UpdateMode;
 
         [NonSerialized] Dictionary<int, float> floats;
-        [NonSerialized] Dictionary<int, int> ints;
         [NonSerialized] Dictionary<int, bool> bools;
         [NonSerialized] bool hasState, first, finished;
         [NonSerialized] int stateHash, serial;
@@ -81,7 +65,7 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController
         {
             get { return m_Controller; }
-            set { m_Controller = value; hasState = false; clip = null; floats = null; ints = null; bools = null; serial++; }
+            set { m_Controller = value; hasState = false; clip = null; floats = null; bools = null; serial++; }
         }
         public bool isInitialized { get { return m_Controller != null; } }
         public float speed { get { return m_Speed; } set { m_Speed = value; } }
@@ -94,17 +78,12 @@ namespace UnityEngine
         }
 
         Dictionary<int, float> Floats { get { return floats ?? (floats = new Dictionary<int, float>()); } }
-        Dictionary<int, int> Ints { get { return ints ?? (ints = new Dictionary<int, int>()); } }
         Dictionary<int, bool> Bools { get { return bools ?? (bools = new Dictionary<int, bool>()); } }
 
         public void SetFloat(string name, float value) { Floats[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { Floats[id] = value; }
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public float GetFloat(int id) { float v; return Floats.TryGetValue(id, out v) ? v : 0f; }
-        public void SetInteger(string name, int value) { Ints[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { Ints[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { int v; return Ints.TryGetValue(id, out v) ? v : 0; }
         public void SetBool(string name, bool value) { Bools[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { Bools[id] = value; }
         public bool GetBool(string name) { return GetBool(StringToHash(name)); }
@@ -147,13 +126,6 @@ namespace UnityEngine
             foreach (var c in m_Controller.animationClips)
                 if (c != null && (StringToHash(c.name) == hash || StringToHash("Base Layer." + c.name) == hash)) return c;
             return null;
-        }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            var info = new AnimatorStateInfo { hash = hasState ? stateHash : 0, time = stateTime };
-            if (clip != null) { info.fullHash = StringToHash("Base Layer." + clip.name); info.len = clip.length; info.looping = clip.isLooping; }
-            return info;
         }
 
         // Called by the engine each frame, after Update.

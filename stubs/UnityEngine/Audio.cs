@@ -21,7 +21,6 @@ namespace UnityEngine
         }
 
         public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
-        public bool UnloadAudioData() { loadState = AudioDataLoadState.Unloaded; return true; }
     }
 
     public static class AudioListener

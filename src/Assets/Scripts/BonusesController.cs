@@ -172,23 +172,23 @@ public class BonusesController : MonoBehaviour
 		if(isSnailSpawnedBig != isBigSnail)
         {
 			Destroy(spawnedSnail);
-			Destroy(spawnedShieldDeath);
+			Destroy(spawnedSnailDeath);
 			spawnedSnail = null;
-			spawnedShieldDeath = null;
+			spawnedSnailDeath = null;
 		}
 
 		if(!spawnedSnail) spawnedSnail = Instantiate(isBigSnail ? SnailPrefabBig : SnailPrefab);
-		if (!spawnedShieldDeath) spawnedShieldDeath = Instantiate(isBigSnail ? SnailDeathPrefabBig : SnailDeathPrefab);
+		if (!spawnedSnailDeath) spawnedSnailDeath = Instantiate(isBigSnail ? SnailDeathPrefabBig : SnailDeathPrefab);
 		isSnailSpawnedBig = isBigSnail;
 
 		spawnedSnail.transform.SetParent(GameController.Instance.player.transform);
-		spawnedShieldDeath.transform.SetParent(GameController.Instance.player.transform);
+		spawnedSnailDeath.transform.SetParent(GameController.Instance.player.transform);
 
 		spawnedSnail.transform.localPosition = isBigSnail ? SnailPrefabBig.transform.localPosition : SnailPrefab.transform.localPosition;
-		spawnedShieldDeath.transform.localPosition = isBigSnail ? SnailDeathPrefabBig.transform.localPosition : SnailDeathPrefab.transform.localPosition;
+		spawnedSnailDeath.transform.localPosition = isBigSnail ? SnailDeathPrefabBig.transform.localPosition : SnailDeathPrefab.transform.localPosition;
 
 		spawnedSnail.gameObject.SetActive(true);
-		spawnedShieldDeath.gameObject.SetActive(false);
+		spawnedSnailDeath.gameObject.SetActive(false);
 
 		wasSnailUsed = true;
 	}

@@ -134,7 +134,7 @@ public class DailyMissionController : MonoBehaviour
 	void setRandomLevelIndex()
 	{
 		var lastUsedLevels = new List<int>(PlayerPrefsX.GetIntArray("DailyMIssionUsedLevels", 0, 0));
-		var cur = lastUsedLevels.Count - 1;
+		var cur = lastUsedLevels.Count;
 		if(cur <0)
 			cur = 0;
 

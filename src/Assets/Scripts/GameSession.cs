@@ -16,6 +16,7 @@ using DeadMosquito.Tools;
 using DeadMosquito.Extensions;
 
 using Random = UnityEngine.Random;
+using Debug = UnityEngine.Debug;
 
 public class GameSession : MonoBehaviour {
 	public delegate void SkinChanged ();

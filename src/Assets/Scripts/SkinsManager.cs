@@ -74,7 +74,6 @@ public class SkinsManager : MonoBehaviour
 
     public SkinsManager()
     {
-        unlockAllPages();
     }
 
     public void Init()
@@ -390,7 +389,7 @@ public class SkinsManager : MonoBehaviour
     void LoadSkinCrystals()
     {
         var cryCountArr = PlayerPrefsX.GetStringArray("SkinsCrystals", string.Empty);
-        totalCollectedCrystals = 100;
+        totalCollectedCrystals = 0;
 
         if (cryCountArr == null || cryCountArr.Length == 0)
         {
@@ -534,7 +533,7 @@ public class SkinsManager : MonoBehaviour
     {
         get
         {
-            return 0;
+            return avaibleLockedSkinsCount;
         }
     }
 

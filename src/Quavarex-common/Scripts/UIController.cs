@@ -1449,7 +1449,7 @@ public class UIController : MonoBehaviour
         string anim = string.Empty;
         switch (type)
         {
-            case TutorialType.SWIPE_LEFT:
+            case TutorialType.SwipeLeft:
                 anim = "TutorialSwipeLeft";
                 break;
             default:

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class UIPlatfromSkinnedImage : MonoBehaviour 
+public class UIPlatformSkinnedImage : MonoBehaviour 
 {
 	public Sprite AndroidSprite = null;
 	public Sprite IosSprite = null;

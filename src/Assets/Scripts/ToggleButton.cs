@@ -1,0 +1,25 @@
+using UnityEngine;
+
+public class ToggleButton : MonoBehaviour
+{
+    private bool isOn;
+
+    public bool IsON
+    {
+        get { return isOn; }
+        set
+        {
+            isOn = value;
+            Transform on = transform.Find("On");
+            Transform off = transform.Find("Off");
+            if (on)
+            {
+                on.gameObject.SetActive(isOn);
+            }
+            if (off)
+            {
+                off.gameObject.SetActive(!isOn);
+            }
+        }
+    }
+}

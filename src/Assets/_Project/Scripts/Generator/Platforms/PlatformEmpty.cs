@@ -1,0 +1,28 @@
+using System;
+using UnityEngine;
+
+// A hole: its collider, tagged "DeathTrigger", drops the player who runs over it while it is active.
+public class PlatformEmpty : PlatformBase
+{
+    public bool IsActive = true;
+
+    public bool DontCheckDirection;
+
+    [NonSerialized]
+    public PlatformBase NextPlatform;
+
+    private bool defaultActive;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        defaultActive = IsActive;
+    }
+
+    public override void OnSpawned(PlatformsRow row)
+    {
+        base.OnSpawned(row);
+        IsActive = defaultActive;
+        NextPlatform = null;
+    }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+/// <summary>
+/// On each crystal Image of a UIPanelCrystals: relays the events of its "CrystalUnlock" clip to the panel.
+/// </summary>
+public class UIAnimationCrystalProxy : MonoBehaviour
+{
+    public int index;
+
+    // event in the clip: this crystal lights up
+    public void PlayUnlockParticleEffect()
+    {
+        UIPanelCrystals panel = GetComponentInParent<UIPanelCrystals>();
+        panel.UpdateSprite(index, true);
+        panel.PlayUnlockParticleEffect(index);
+    }
+
+    // event at the clip's end: the next crystal, or the panel's callback once none is left
+    public void PlayUnlockAnims()
+    {
+        GetComponentInParent<UIPanelCrystals>().PlayUnlockAnims();
+    }
+}

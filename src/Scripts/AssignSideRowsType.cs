@@ -1,0 +1,6 @@
+public enum AssignSideRowsType
+{
+	None,
+	OnlyFirst,
+	N
+}

@@ -1,0 +1,6 @@
+public enum SkinRating
+{
+    Normal,
+    Hard,
+    Extreme
+}

@@ -1,0 +1,9 @@
+public static class SwipeCounter
+{
+    public static int Count;
+
+    public static void Reset()
+    {
+        Count = 0;
+    }
+}

@@ -1,0 +1,6 @@
+public enum ColorCorrectionType
+{
+    None,
+    Color,
+    Grayscale
+}

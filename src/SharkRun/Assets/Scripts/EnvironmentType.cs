@@ -1,0 +1,6 @@
+public enum EnvironmentType
+{
+    Day,
+    Night,
+    Moon
+}

@@ -1,0 +1,7 @@
+public enum SkinRarity
+{
+    Common,
+    Rare,
+    Epic,
+    Legendary
+}
