@@ -99,7 +99,7 @@ public static class GameplayPrefabs
         generator.BeforeBlockEmptyGap = 2;
         generator.AfterBlockEmptyGap = 2;
         generator.NoBarriersZoneBeforeDirectionChange = 6;
-        generator.NoBarriersZoneAfterDirectionChange = 1;
+        generator.NoBarriersZoneAfterDirectionChange = 3;
 
         var holes = Block("Holes", "o.oo", "....", "....", ".o.o");
         var crystals = Block("Crystals", "c...", ".c..", "..c.", "...c");

@@ -1,0 +1,62 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The start (issue 5): the host's scene boots to the first screen, or to the main menu once a main skin is saved.
+[Collection("Engine")]
+public class BootTests
+{
+    static void BootWithMainSkin()
+    {
+        Fresh.Engine(loadScene: false);
+        PlayerPrefs.SetInt("LastMainSkinID", Skins.ScenePlayerID);
+        PlayerPrefs.SetString("SkinExpireTime", DateTime.UtcNow.AddMinutes(2).ToString());
+        PlayerPrefs.Save();
+        Scene.Load();
+        Engine.Run(1f);
+    }
+
+    [Fact]
+    public void FreshStartBootsToTheInitialScreen()
+    {
+        Fresh.Engine();
+        Engine.Run(1f);
+        Assert.Null(Engine.LastException);
+        Assert.Equal(UIController.SCREEN_INIT, UIController.Instance.Screen);
+        Assert.True(UIController.Instance.ui_firstScreen.activeInHierarchy);
+        Assert.Null(GameSession.Instance.MainSkinPrefab);
+        Assert.Equal(300, GameController.Instance.player.ID);
+    }
+
+    [Fact]
+    public void SavedMainSkinBootsToMainWithItsTimer()
+    {
+        BootWithMainSkin();
+        Assert.Null(Engine.LastException);
+        Assert.Equal(UIController.SCREEN_MAIN, UIController.Instance.Screen);
+        Assert.Equal(Skins.ScenePlayerID, GameSession.Instance.MainSkinPrefab.ID);
+        var timer = UIController.Instance.lbl_TitleTimer;
+        Assert.True(timer.gameObject.activeInHierarchy);
+        Assert.Matches(@"^0[12]:\d\d$", timer.GetComponentInChildren<Text>().text);
+    }
+
+    [Fact]
+    public void SettingsShopAndCollectionOpenFromMainAndGoBack()
+    {
+        BootWithMainSkin();
+        foreach (var (open, screen, back) in new[] {
+            ("btn_settings", UIController.SCREEN_SETTINGS, "btn_settings_back"),
+            ("btn_shop", UIController.SCREEN_SHOP, "btn_shop_back"),
+            ("btn_collection", UIController.SCREEN_SKINS, "btn_collection_back") })
+        {
+            Assert.True(Program.Press(open), open);
+            Engine.Run(0.5f);
+            Assert.Equal(screen, UIController.Instance.Screen);
+            Assert.True(Program.Press(back), back);
+            Engine.Run(0.5f);
+            Assert.Equal(UIController.SCREEN_MAIN, UIController.Instance.Screen);
+        }
+        Assert.Null(Engine.LastException);
+    }
+}
