@@ -93,7 +93,7 @@ public static class GameplayPrefabs
         generator.EnableNewBlocks = true;
         generator.EnabledStandartGeneration = true;
         generator.OldBlocksWeight = 0f;
-        generator.StandartGenWeight = 3f;
+        generator.StandartGenWeight = 1f;
         generator.NewBlocksWeight = 1f;
         generator.BeginningGenWeight = 1f;
         generator.BeforeBlockEmptyGap = 2;
@@ -163,8 +163,8 @@ public static class GameplayPrefabs
     }
 
     // A block of cells, four lanes a row (a narrower road takes the first lanes): . platform  # barrier  o hole
-    // c crystal  a accelerator  l lava  j jump  f falling floor  < > swipe tutorials.
-    static BlockConfig Block(string name, params string[] rows)
+    // c crystal  a accelerator  l lava  j jump  f falling floor  < > swipe tutorials. (The tests make their levels with it.)
+    public static BlockConfig Block(string name, params string[] rows)
     {
         var block = Engine.Asset(name, typeof(BlockConfig)).GetComponent<BlockConfig>();
         block.Probability = 1f;
@@ -188,7 +188,7 @@ public static class GameplayPrefabs
     }
 
     // Free rows, then the road turns to the given direction (the last rows are the corner of a flat turn).
-    static BlockConfig Turn(Directions to)
+    public static BlockConfig Turn(Directions to)
     {
         var block = Block("Turn" + to, "....", "....", "....", "....", "....");
         block.IgnoreDirChange = false;

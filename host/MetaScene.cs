@@ -20,7 +20,13 @@ public static class MetaScene
         ui.uiCollection.PageHeight = 2;
 
         // the claw hangs above the middle of the belt, where the chosen skin stops
-        ui.uiSkinsMachineCotrnol.Claw.transform.localPosition = new Vector3(0f, 3f, 0f);
+        var claw = ui.uiSkinsMachineCotrnol.Claw;
+        claw.machine = ui.uiSkinsMachineCotrnol;
+        claw.transform.localPosition = new Vector3(0f, 3f, 0f);
+
+        // the daily button shows only once the menu finds a daily mission due (UIMenuController.OnDailyAvaibilityChanged)
+        ui.uiMenu.btn_daily.gameObject.SetActive(false);
+        ui.uiMenu.btn_daily_empty.gameObject.SetActive(false);
 
         ui.uiSettingsControl.transform.Find("lbl_settings_title").gameObject.AddComponent<LocalizedText>().localizedKey = "lbl_settings";
     }

@@ -333,7 +333,8 @@ public enum GP_GamesStatusCodes
 
 public enum GPBoardTimeSpan
 {
-	TIME_SPAN_DAILY
+	TIME_SPAN_DAILY,
+	TIME_SPAN_ALL_TIME
 }
 
 public enum GPCollectionType
@@ -430,7 +431,7 @@ public class GPLeaderBoard
 		GPScore best = null;
 		foreach (var s in scores)
 		{
-			if (s.Date.Date != DateTime.Now.Date) continue;
+			if (timeSpan == GPBoardTimeSpan.TIME_SPAN_DAILY && s.Date.Date != DateTime.Now.Date) continue;
 			if (best == null || s.LongScore > best.LongScore) best = s;
 		}
 		return best;

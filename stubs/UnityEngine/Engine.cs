@@ -147,7 +147,9 @@ namespace UnityEngine
         internal static void OnActiveChanged(GameObject go, bool nowActive)
         {
             if (loading || cloning || IsAsset(go)) return;
-            foreach (var g in Subtree(go, true))
+            var changed = new List<GameObject> { go };
+            foreach (var child in go.transform.children.ToList()) changed.AddRange(Subtree(child.gameObject, true));
+            foreach (var g in changed)
                 foreach (var mb in g.components.OfType<MonoBehaviour>().ToList())
                 {
                     if (nowActive)

@@ -8,7 +8,7 @@ using Xunit;
 [CollectionDefinition("Engine")]
 public class EngineCollection { }
 
-// A fresh engine and an empty prefs folder for each test; Scene.Load() builds the host's scene on it.
+// A fresh engine and an empty prefs folder (but the NTP server setting) for each test; Scene.Load() builds the host's scene on it.
 public static class Fresh
 {
     public static string Engine(bool loadScene = true)
@@ -17,6 +17,7 @@ public static class Fresh
         Directory.CreateDirectory(dir);
         UnityEngine.Engine.DataPath = dir;
         UnityEngine.Engine.Reset();
+        PlayerPrefs.SetString(SocketClient.ServerPrefsKey, "127.0.0.1"); // the clock's server: this machine, never the public pool
         if (loadScene) Scene.Load();
         return dir;
     }

@@ -1,8 +1,18 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 public class ToggleButton : MonoBehaviour
 {
     private bool isOn;
+
+    void Awake()
+    {
+        Button button = GetComponent<Button>();
+        if (button)
+        {
+            button.onClick.AddListener(() => IsON = !IsON);
+        }
+    }
 
     public bool IsON
     {

@@ -177,7 +177,7 @@ public class Spawner : MonoBehaviour
         bool levelEnded = level && level.Length > 0 && nextID >= level.Length;
         bool free = levelEnded || nextID < FreeRowsAtStart
             || SpawnedRowsInADirection < Generator.NoBarriersZoneAfterDirectionChange
-            || !Generator.CanBeBarrieresGeneratedBefore();
+            || !Generator.CanBeBarrieresGeneratedAfter() || !Generator.CanBeBarrieresGeneratedBefore();
 
         Generator.BarriersGenerate(free);
         if (free)
