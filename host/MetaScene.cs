@@ -1,5 +1,5 @@
 // The meta screens' part of the scene (Scene.Load calls it before the scene wakes): the collection's pages for the
-// placeholder skins, the claw's place above the belt, the dev mode switch, a localized settings title, and typing
+// placeholder skins, the claw's place above the belt, a localized settings title, and typing
 // into the dev panel's fields for the host's "press".
 using System;
 using System.Linq;
@@ -11,8 +11,6 @@ public static class MetaScene
 {
     public static void Load(GameController gc, UIController ui)
     {
-        // the DEV_MODE build switch: GAME_DEV_MODE=1 shows the dev button and its panel
-        if (Environment.GetEnvironmentVariable("GAME_DEV_MODE") == "1") gc.DEV_MODE = true;
         ui.gameObject.AddComponent<FieldInput>();
 
         // six skins on pages of 2 x 2: two pages, the second unlocked by the scene's PageUnlockCrystalsCount[1] crystals

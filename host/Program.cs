@@ -156,7 +156,7 @@ public static class Program
     }
 
     // ---- press ----
-    // An active, interactable Button by its GameObject's name, or a handler Class.Method on the scene's component of that class.
+    // An active, interactable Button by its GameObject's name, or the handler Class.Method a Button is wired to.
     public static bool Press(string name, string arg = null)
     {
         var button = AllObjects().Where(g => g && g.activeInHierarchy && g.name == name)
@@ -169,10 +169,14 @@ public static class Program
         int dot = name.LastIndexOf('.');
         if (dot <= 0) return Error("no active button " + name);
         string cls = name.Substring(0, dot), method = name.Substring(dot + 1);
-        var target = AllObjects().SelectMany(g => g.GetComponents<MonoBehaviour>())
-            .OrderBy(c => c.gameObject.activeInHierarchy ? 0 : 1).FirstOrDefault(c => c.GetType().Name == cls);
-        if (target == null) return Error("no component " + cls + " in the scene");
-        var m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+        // the handler an active button of the scene is wired to (or the host's own input helpers): nothing else of the game is called
+        var wired = AllObjects().Where(g => g && g.activeInHierarchy).SelectMany(g => g.GetComponents<Button>()).Where(b => b.enabled && b.interactable).SelectMany(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount())
+            .Where(i => b.onClick.GetPersistentMethodName(i) == method && b.onClick.GetPersistentTarget(i) is MonoBehaviour t && t.GetType().Name == cls)
+            .Select(i => (MonoBehaviour)b.onClick.GetPersistentTarget(i))).FirstOrDefault();
+        var target = wired ?? AllObjects().SelectMany(g => g.GetComponents<MonoBehaviour>())
+            .FirstOrDefault(c => c.GetType().Name == cls && c.GetType().Assembly == typeof(Program).Assembly);
+        if (target == null) return Error("no button is wired to " + cls + "." + method);
+        var m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
             .Where(x => x.Name == method && x.GetParameters().Count(p => !p.IsOptional) <= (arg == null ? 0 : 1) && x.GetParameters().Length >= (arg == null ? 0 : 1))
             .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
         if (m == null) return Error("no method " + cls + "." + method + (arg == null ? "()" : "(" + arg + ")"));
@@ -180,7 +184,7 @@ public static class Program
         var values = new object[ps.Length];
         for (int i = 0; i < ps.Length; i++)
             values[i] = i == 0 && arg != null ? Parse(arg, ps[0].ParameterType) : ps[i].HasDefaultValue ? ps[i].DefaultValue : Type.Missing;
-        m.Invoke(m.IsStatic ? null : target, values);
+        m.Invoke(target, values);
         return true;
     }
 

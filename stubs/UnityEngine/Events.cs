@@ -16,6 +16,10 @@ namespace UnityEngine.Events
         // As Unity: the listeners present when Invoke starts are the ones called.
         internal Delegate[] Snapshot() { return listeners == null ? new Delegate[0] : listeners.ToArray(); }
         public void RemoveAllListeners() { if (listeners != null) listeners.Clear(); }
+        // The scene's wiring is what Unity keeps as persistent calls: the host looks a handler up by them.
+        public int GetPersistentEventCount() { return listeners == null ? 0 : listeners.Count; }
+        public Object GetPersistentTarget(int index) { return listeners[index].Target as Object; }
+        public string GetPersistentMethodName(int index) { return listeners[index].Method.Name; }
     }
 
     [Serializable]

@@ -38,9 +38,9 @@ public static class Road
         PlayerPrefs.SetInt("LastMainSkinID", Skins.ScenePlayerID);
         PlayerPrefs.SetString("SkinExpireTime", DateTime.UtcNow.AddMinutes(30).ToString());
         PlayerPrefs.Save();
+        Randomizer.seed = seed; // the first rows are built at the start
         Scene.Load();
         Engine.Run(1f);
-        Randomizer.seed = seed;
         return GameController.Instance;
     }
 

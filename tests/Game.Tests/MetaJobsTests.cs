@@ -158,4 +158,41 @@ public class MetaJobsTests : IDisposable
         Assert.Equal("ru", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
         Assert.Null(Engine.LastException);
     }
+
+    [Fact]
+    public void InADevBuildTheDevPanelAppliesItsFields()
+    {
+        Returning();
+        GameController.Instance.DEV_MODE = true; // a dev build: no setting turns it on, only a test's own call
+        UIController.Instance.uiMenu.ShowDevPanel();
+        Assert.True(Program.Press("FieldInput.Type", "ed_snail_qty 5"));
+        Assert.True(Program.Press("FieldInput.Type", "ed_shields_qty 3"));
+        Assert.True(Program.Press("FieldInput.Flip", "cb_winbutton"));
+        Press("btn_dev_apply");
+        Assert.Equal((5, 3), (BonusesController.Instance.Snails, BonusesController.Instance.Shields));
+        Assert.True(Shown("dev_btnwin"));
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void TheFirstSkinsLevelCompleteUnlocksItWithItsCrystalsInACollectionThatLeadsOn()
+    {
+        Fresh.Engine();
+        Program.Wait(0.5f);
+        Press("btn_first_play", 1f);
+        Press("btn_go", 10f);
+        Press("btn_newskin_play_first");
+        var skin = GameSession.Instance.MainSkinPrefab;
+        GameController.Instance.AddCoin(1); // two crystals picked up, as Crystal does
+        GameController.Instance.AddCoin(2);
+        GameController.Instance.LevelComplete(); // as LevelFinish does
+        Program.Wait(12f); // level-complete screen, its crystals, then the collection's unlock animation
+        Assert.Equal(UIController.SCREEN_SKINS, Program.Screen());
+        Assert.Equal("01", Label("lbl_unlockedCount").text);
+        Assert.Contains(skin.ID, PlayerPrefsX.GetIntArray("UnlockedSkins"));
+        Assert.Contains(skin.ID + ":3", PlayerPrefsX.GetStringArray("SkinsCrystals"));
+        Press("btn_collection_gacha");
+        Assert.Equal(UIController.SCREEN_MACHINE, Program.Screen());
+        Assert.Null(Engine.LastException);
+    }
 }

@@ -120,17 +120,21 @@ public class ServicesJobsTests
         Assert.Equal(new[] { "10", "$0.99", "10", "$0.99", "45", "$0.99", "45", "$0.99" },
             new[] { "snails", "shields", "snails_big", "shields_big" }.SelectMany(p => new[] { "_count", "_price" }.Select(s => MetaJobsTests.Label("lbl_buy_" + p + s).text)));
 
-        foreach (var buy in new[] { "btn_buy_snails", "btn_buy_shields", "btn_buy_snails_big", "btn_buy_shields_big", "btn_noads", "UIPopupSpecialOffer.OnBuySpecialOfferClick" })
+        foreach (var buy in new[] { "btn_buy_snails", "btn_buy_shields", "btn_buy_snails_big", "btn_buy_shields_big", "btn_noads" })
         {
             Press(buy);
             Assert.StartsWith("Product Purchase Failed: 6 Payment not made: com.bundle.name.", Message());
         }
+        Program.AllObjects().SelectMany(g => g.GetComponents<UIPopupSpecialOffer>()).First().OnBuySpecialOfferClick();
+        Program.Wait(0.5f);
+        Assert.StartsWith("Product Purchase Failed: 6 Payment not made: com.bundle.name.", Message());
         Press("btn_shop_back");
         Press("btn_collection");
         UIController.Instance.uiCollection.OnSkinClick(GameController.Instance.skinsController.FindSkinByID(2));
         Press("btn_skinpage_buy", 1f);
         Assert.Equal("Product Purchase Failed: 6 Payment not made: com.bundle.name.skin_2 is unpaid", Message());
-        Press("UISettingsController.OnRestoreClick");
+        UIController.Instance.uiSettingsControl.OnRestoreClick();
+        Program.Wait(0.5f);
         Assert.Null(NativeDialogs.Open);
 
         Assert.Equal((0, 0), (BonusesController.Instance.Snails, BonusesController.Instance.Shields));
@@ -163,7 +167,7 @@ public class ServicesJobsTests
         Assert.NotNull(games.GetLeaderBoard(ServicesScene.CrystalsBoard));
         using (var log = new Log())
         {
-            Assert.True(Program.Press("GamecenterController.ShowAchievments"));
+            GamecenterController.Instance.ShowAchievments();
             Assert.Contains("  achievement_skin_" + Skins.ScenePlayerID, log.Lines);
         }
         Assert.Contains("event Btnleaderboards {}", AnalyticsLog());
@@ -254,7 +258,7 @@ public class ServicesJobsTests
         loader.AssetsToLoad = new[] { "Skins/Update1/Daily", "Skins/Update1/Unreleased" };
         using (var log = new Log())
         {
-            Press("UIMenuController.ShowDevPanel", 0f);
+            UIController.Instance.uiMenu.ShowDevPanel();
             Press("btn_dev_load_bundle");
             Assert.Contains("Error: Asset at Skins/Update1/Unreleased was not loaded", log.Lines);
         }
