@@ -1,5 +1,5 @@
 // The start: loads the scene and plays it, one command a line from stdin or --script FILE (see README):
-// show · press NAME [ARG] · swipe left|right|up|down · tap X Y · key escape · answer positive|negative|... · wait SECONDS · quit
+// show · press NAME [ARG] · swipe left|right|up|down · tap X Y · key escape · answer positive|negative|... · app pause|resume · wait SECONDS · quit
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -89,6 +89,14 @@ public static class Program
                 if (NativeDialogs.Open == null) return Error("no native dialog is open");
                 if (!NativeDialogs.Answer(cmd[1])) return Error("the dialog has no answer " + cmd[1] + ": " + NativeDialogs.Open);
                 break;
+            case "app":
+                // the phone sends the app to the background and back, as the Unity player reports it
+                if (cmd.Length < 2 || cmd[1] != "pause" && cmd[1] != "resume") return Error("app pause|resume");
+                bool pause = cmd[1] == "pause";
+                if (pause) Engine.SendToAll("OnApplicationFocus", false);
+                Engine.SendToAll("OnApplicationPause", pause);
+                if (!pause) Engine.SendToAll("OnApplicationFocus", true);
+                break;
             case "wait":
                 if (cmd.Length < 2 || !float.TryParse(cmd[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds)) return Error("wait SECONDS");
                 Wait(seconds);
@@ -98,7 +106,7 @@ public static class Program
                 Application.Quit();
                 return true;
             default:
-                return Error("unknown command " + cmd[0] + " (show, press, swipe, tap, key, answer, wait, quit)");
+                return Error("unknown command " + cmd[0] + " (show, press, swipe, tap, key, answer, app, wait, quit)");
         }
         Frames(FramesAfterCommand);
         return true;
