@@ -9,6 +9,7 @@ public static class Skins
     public const int ScenePlayerID = 1;
     public const string ScenePlayerName = "Cube";
     public const string Theme = "Themes/Default";
+    public const string Endless = "Levels/Endless";
 
     class Spec
     {
@@ -26,7 +27,7 @@ public static class Skins
         new Spec { Name = "Shark", ID = 2, Label = "Shark", Rating = SkinRating.Hard, Rarity = SkinRarity.Rare, Weight = 6, Order = 2, Level = "Levels/Level2" },
         new Spec { Name = "Comet", ID = 3, Label = "Comet", Rating = SkinRating.Normal, Rarity = SkinRarity.Rare, Weight = 6, Order = 3, Level = "Levels/Level1" },
         new Spec { Name = "Rocket", ID = 4, Label = "Rocket", Rating = SkinRating.Extreme, Rarity = SkinRarity.Epic, Weight = 3, Order = 4, Level = "Levels/Level3", Night = true },
-        new Spec { Name = "Dragon", ID = 5, Label = "Dragon", Rating = SkinRating.Hard, Rarity = SkinRarity.Legendary, Weight = 1, Order = 5, Level = "Levels/Level2" },
+        new Spec { Name = "Dragon", ID = 5, Label = "Dragon", Rating = SkinRating.Hard, Rarity = SkinRarity.Legendary, Weight = 1, Order = 5, Level = Endless },
         new Spec { Name = "Daily", ID = 1015, Label = "Daily", Rating = SkinRating.Normal, Rarity = SkinRarity.Common, Weight = 0, Order = 100, Level = "Levels/Daily/Daily1", Hidden = true },
     };
 
@@ -46,6 +47,8 @@ public static class Skins
         Levels.Clear();
         var theme = Engine.Asset("Default", typeof(Theme));
         Resources.Register(Theme, theme);
+        // an endless run: the path loads an asset with no Level (Player.LoadAssets loads both of a skin's paths)
+        Resources.Register(Endless, Engine.Asset("Endless"));
         foreach (var kv in LevelLengths)
         {
             var level = Engine.Asset(kv.Key.Substring(kv.Key.LastIndexOf('/') + 1), typeof(Level)).GetComponent<Level>();
