@@ -87,6 +87,8 @@ public static class Skins
         var trails = Scene.Child(go.transform, "Trails");
         Scene.Child(trails.transform, "Trail").AddComponent<TrailRenderer>();
         var death = Scene.Child(go.transform, "DeathParticles").AddComponent<ParticleSystem>();
+        Scene.Child(go.transform, "Light").AddComponent<Light>();
+        Scene.Child(go.transform, "LavaEffect").AddComponent<ParticleSystem>();
 
         p.ID = id;
         p.Label = spec.Label;

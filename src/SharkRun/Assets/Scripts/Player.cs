@@ -443,7 +443,7 @@ public class Player : MonoBehaviour
             return;
         }
 
-        if (CurrentEraseingValue > 0 && LavaParticleSystem)
+        if (CurrentEraseingValue > 0)
         {
             Vector3 localPos = transform.InverseTransformPoint(lastPlatform.transform.position);
             Vector3 eraseingFX_Pos = LavaParticleSystem.transform.localPosition;
@@ -841,7 +841,7 @@ public class Player : MonoBehaviour
         visual.gameObject.SetActive(false);
         DeathParticleSystem.Play();
 
-        if (playerLight && playerLight.enabled)
+        if (playerLight.enabled)
         {
             isFadingFlash = true;
             defaultLightIntensity = playerLight.intensity;
