@@ -2,6 +2,7 @@
 // builds from, the triggers DirectionChanger places, the blocks of cells the Generator picks (and the levels' own blocks),
 // and the object pool. Nothing is drawn: a prefab is its colliders, tags, layers and components.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public static class GameplayPrefabs
@@ -16,10 +17,8 @@ public static class GameplayPrefabs
     public static void Build(Spawner spawner)
     {
         var go = spawner.gameObject;
-        var generator = go.GetComponent<Generator>() ?? go.AddComponent<Generator>();
-        var dirChanger = go.GetComponent<DirectionChanger>() ?? go.AddComponent<DirectionChanger>();
-        if (spawner.transform.parent == null)
-            spawner.transform.SetParent(new GameObject("Gameplay").transform, false);
+        var generator = go.GetComponent<Generator>();
+        var dirChanger = go.GetComponent<DirectionChanger>();
 
         spawner.Generator = generator;
         spawner.dirChanger = dirChanger;
@@ -81,12 +80,9 @@ public static class GameplayPrefabs
         dirChanger.SecondSideProb = 0.3f;
 
         // the pool the Spawner and DirectionChanger spawn through
-        if (!Object.FindObjectOfType<ObjectsPool>())
-        {
-            var pool = Scene.Child(spawner.transform.parent, "ObjectsPool").AddComponent<ObjectsPool>();
-            pool.poolPrefab = Engine.Asset("PrefabPool", typeof(PrefabPool)).GetComponent<PrefabPool>();
-            pool.InitialCount = 0;
-        }
+        var pool = Scene.Child(spawner.transform.parent, "ObjectsPool").AddComponent<ObjectsPool>();
+        pool.poolPrefab = Engine.Asset("PrefabPool", typeof(PrefabPool)).GetComponent<PrefabPool>();
+        pool.InitialCount = 0;
 
         // the generator: standard barrier runs and the designed blocks below (the old procedural blocks are off)
         generator.EnableOldBlocks = false;
@@ -135,6 +131,12 @@ public static class GameplayPrefabs
                     break;
             }
         }
+    }
+
+    // A spawned platform's letter, as the blocks below write its kind (the start's "show" prints the road with it).
+    public static char Letter(PlatformBase platform)
+    {
+        return cells.FirstOrDefault(c => platform.name == c.Value.name + "(Clone)").Key;
     }
 
     static T Platform<T>(string name, string tag, bool trigger) where T : PlatformBase

@@ -1,5 +1,5 @@
 // The start: loads the scene and plays it, one command a line from stdin or --script FILE (see README):
-// show · press NAME [ARG] · swipe left|right|up|down · tap X Y · key escape · answer positive|negative|... · app pause|resume · wait SECONDS · quit
+// show · press NAME [ARG] · swipe left|right|up|down · tap X Y · key NAME · answer positive|negative|... · app pause|resume · wait SECONDS · quit
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,6 +29,7 @@ public static class Program
         {
             if (log) Console.WriteLine("  | " + line);
             else if (line.StartsWith("Exception: ")) Console.WriteLine("  ! " + line.Split('\n')[0]);
+            else if (line.StartsWith("Google Play ")) Console.WriteLine("  " + line.Replace("\n", "\n  "));
         };
 
         Console.WriteLine("data: " + Application.persistentDataPath);
@@ -80,7 +81,7 @@ public static class Program
                 Tap(new Vector2(x, y));
                 break;
             case "key":
-                if (cmd.Length < 2 || !Enum.TryParse<KeyCode>(cmd[1], true, out var key)) return Error("key escape");
+                if (cmd.Length < 2 || !Enum.TryParse<KeyCode>(cmd[1], true, out var key)) return Error("key NAME");
                 Input.PressKey(key);
                 Engine.Frame();
                 break;
@@ -151,6 +152,49 @@ public static class Program
             Console.WriteLine("  " + (text.name == "caption" ? text.transform.parent.name : text.name == "On" || text.name == "Off" ? text.transform.parent.name + "/" + text.name : text.name) + ": " + text.text.Replace("\n", " / "));
         var buttons = all.SelectMany(g => g.GetComponents<Button>()).Where(b => b.enabled && b.interactable).Select(b => b.name).Distinct();
         Console.WriteLine("buttons: " + string.Join(" ", buttons));
+        var player = GameController.Instance ? GameController.Instance.player : null;
+        if ((Screen() == UIController.SCREEN_GAME || Screen() == UIController.SCREEN_PAUSE) && player && player.currentRow) ShowRoad(player);
+        ShowTapPoints(all);
+    }
+
+    // The rows ahead, a line each from the player's: its lanes left to right as the player sees them (a swipe left takes the lane
+    // on the left), each platform by its letter in GameplayPrefabs, then * the player or c a crystal; the finish and the turns.
+    static void ShowRoad(Player player)
+    {
+        Console.WriteLine("road (lanes left to right, * you, c crystal):");
+        var row = player.currentRow;
+        for (int i = 0; i < 10 && row && row.Platforms != null; i++, row = row.nextRow)
+        {
+            var line = "  ";
+            for (int col = row.ColsCount - 1; col >= 0; col--)
+            {
+                var platform = row.Platforms[col];
+                bool crystal = platform && row.Extras.Any(e => e && e.activeSelf && e.GetComponent<Crystal>()
+                    && Mathf.Abs(e.transform.localPosition.z - platform.transform.localPosition.z) < 0.1f);
+                line += (platform ? GameplayPrefabs.Letter(platform) : ' ') + (row == player.currentRow && col == player.CurrentCol ? "*" : crystal ? "c" : " ") + " ";
+            }
+            if (row.Extras.Any(e => e && e.GetComponent<LevelFinish>())) line += " FINISH";
+            if (row.prevRow && row.prevRow.RowDirection != row.RowDirection) line += " turn " + row.RowDirection;
+            Console.WriteLine(line);
+        }
+    }
+
+    // What a tap reaches: each visible ClickDetector that the main camera's ray at its screen point hits, with that point.
+    static void ShowTapPoints(List<GameObject> all)
+    {
+        var cam = Camera.main;
+        if (!cam) return;
+        foreach (var detector in all.SelectMany(g => g.GetComponents<ClickDetector>()).Where(d => d.enabled))
+        {
+            var box = detector.GetComponent<BoxCollider>();
+            if (!box || !box.enabled) continue;
+            var at = cam.WorldToScreenPoint(box.transform.TransformPoint(box.center));
+            if (at.z <= 0f || at.x < 0f || at.x > UnityEngine.Screen.width || at.y < 0f || at.y > UnityEngine.Screen.height
+                || !Physics.Raycast(cam.ScreenPointToRay(at), out var hit, cam.farClipPlane - cam.nearClipPlane)
+                || hit.collider.GetComponentInParent<ClickDetector>() != detector) continue;
+            bool locked = detector.GetComponentsInChildren<Renderer>().Any(r => r.sharedMaterials.Contains(GameController.Instance.LockedSkinMat));
+            Console.WriteLine("  tap " + Mathf.RoundToInt(at.x) + " " + Mathf.RoundToInt(at.y) + ": " + detector.name.Replace("(Clone)", "") + (locked ? " (locked)" : ""));
+        }
     }
 
     // Every object of the scene, the inactive ones too, and what was added to the scene's roots.
@@ -164,7 +208,7 @@ public static class Program
     }
 
     // ---- press ----
-    // An active, interactable Button by its GameObject's name, or the handler Class.Method a Button is wired to.
+    // An active, interactable Button by its GameObject's name, or the handler Class.Method such a Button is wired to, or FieldInput's typing.
     public static bool Press(string name, string arg = null)
     {
         var button = AllObjects().Where(g => g && g.activeInHierarchy && g.name == name)
@@ -177,31 +221,16 @@ public static class Program
         int dot = name.LastIndexOf('.');
         if (dot <= 0) return Error("no active button " + name);
         string cls = name.Substring(0, dot), method = name.Substring(dot + 1);
-        // the handler an active button of the scene is wired to (or the host's own input helpers): nothing else of the game is called
+        // the handler an active button of the scene is wired to (or the host's FieldInput): nothing else of the game is called
         var wired = AllObjects().Where(g => g && g.activeInHierarchy).SelectMany(g => g.GetComponents<Button>()).Where(b => b.enabled && b.interactable).SelectMany(b => Enumerable.Range(0, b.onClick.GetPersistentEventCount())
             .Where(i => b.onClick.GetPersistentMethodName(i) == method && b.onClick.GetPersistentTarget(i) is MonoBehaviour t && t.GetType().Name == cls)
             .Select(i => (MonoBehaviour)b.onClick.GetPersistentTarget(i))).FirstOrDefault();
-        var target = wired ?? AllObjects().SelectMany(g => g.GetComponents<MonoBehaviour>())
-            .FirstOrDefault(c => c.GetType().Name == cls && c.GetType().Assembly == typeof(Program).Assembly);
+        var target = wired ?? (cls == nameof(FieldInput) ? AllObjects().Select(g => g.GetComponent<FieldInput>()).FirstOrDefault(f => f) : null);
         if (target == null) return Error("no button is wired to " + cls + "." + method);
-        var m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-            .Where(x => x.Name == method && x.GetParameters().Count(p => !p.IsOptional) <= (arg == null ? 0 : 1) && x.GetParameters().Length >= (arg == null ? 0 : 1))
-            .OrderBy(x => x.GetParameters().Length).FirstOrDefault();
+        var m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, arg == null ? Type.EmptyTypes : new[] { typeof(string) }, null);
         if (m == null) return Error("no method " + cls + "." + method + (arg == null ? "()" : "(" + arg + ")"));
-        var ps = m.GetParameters();
-        var values = new object[ps.Length];
-        for (int i = 0; i < ps.Length; i++)
-            values[i] = i == 0 && arg != null ? Parse(arg, ps[0].ParameterType) : ps[i].HasDefaultValue ? ps[i].DefaultValue : Type.Missing;
-        m.Invoke(target, values);
+        m.Invoke(target, arg == null ? null : new object[] { arg });
         return true;
-    }
-
-    static object Parse(string arg, Type type)
-    {
-        if (type == typeof(string)) return arg;
-        if (type == typeof(bool)) return arg == "1" || arg.Equals("true", StringComparison.OrdinalIgnoreCase);
-        if (type.IsEnum) return Enum.Parse(type, arg, true);
-        return Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
     }
 
     // ---- touches ----

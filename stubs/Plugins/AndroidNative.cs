@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using SA.Common.Pattern;
 
@@ -530,18 +531,19 @@ public class GooglePlayManager : Singleton<GooglePlayManager>
 
 	public void ShowLeaderBoardsUI()
 	{
-		Debug.Log("Google Play leaderboards: " + leaderboards.Count);
+		// what the screen shows, one log line (the start prints it)
+		string shown = "Google Play leaderboards: " + leaderboards.Count;
 		foreach (var board in leaderboards.Values)
 		{
 			var today = board.GetCurrentPlayerScore(GPBoardTimeSpan.TIME_SPAN_DAILY, GPCollectionType.GLOBAL);
-			Debug.Log("  " + board.Id + ": best today " + (today != null ? today.LongScore.ToString() : "-"));
+			shown += "\n  " + board.Id + ": best today " + (today != null ? today.LongScore.ToString() : "-");
 		}
+		Debug.Log(shown);
 	}
 
 	public void ShowAchievementsUI()
 	{
-		Debug.Log("Google Play achievements unlocked: " + achievements.Count);
-		foreach (var a in achievements) Debug.Log("  " + a.Id);
+		Debug.Log("Google Play achievements unlocked: " + achievements.Count + string.Concat(achievements.Select(a => "\n  " + a.Id)));
 	}
 }
 

@@ -157,7 +157,7 @@ public class ServicesJobsTests
         using (var log = new Log())
         {
             Press("btn_leaderboards");
-            Assert.Contains("  " + ServicesScene.DistanceBoard + ": best today " + total, log.Lines);
+            Assert.Contains(log.Lines, l => l.Contains("\n  " + ServicesScene.DistanceBoard + ": best today " + total));
         }
 
         Press("btn_replay", 2f);
@@ -168,7 +168,7 @@ public class ServicesJobsTests
         using (var log = new Log())
         {
             GamecenterController.Instance.ShowAchievments();
-            Assert.Contains("  achievement_skin_" + Skins.ScenePlayerID, log.Lines);
+            Assert.Contains(log.Lines, l => l.Contains("\n  achievement_skin_" + Skins.ScenePlayerID));
         }
         Assert.Contains("event Btnleaderboards {}", AnalyticsLog());
         Assert.Null(Engine.LastException);
