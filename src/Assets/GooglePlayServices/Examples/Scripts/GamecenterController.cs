@@ -181,7 +181,7 @@ public class GamecenterController : MonoBehaviour {
 
 			if(lb != null) {
 
-				var score = lb.GetCurrentPlayerScore(GPBoardTimeSpan.TIME_SPAN_ALL_TIME, GPCollectionType.GLOBAL);
+				var score = lb.GetCurrentPlayerScore(GPBoardTimeSpan.TIME_SPAN_DAILY, GPCollectionType.GLOBAL);
 
 				if(score != null) {
 					if(GameController.Instance.TotalRowsPassedCount < score.LongScore) {
