@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 
-// The scene around the road for the current skin: day or night, its theme, the camera's background and colour
-// correction, the sky and its movement, the weather.
 public class EnvironmentController : MonoBehaviour
 {
     public static bool NightMode;

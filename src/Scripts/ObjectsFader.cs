@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// While on (during a run), fades what stands between the camera and the target (the player) so it stays in sight.
 public class ObjectsFader : MonoBehaviour
 {
     public Transform target;

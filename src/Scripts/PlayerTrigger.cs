@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Spawned by DirectionChanger where the road goes onto a wall (or off it): it turns the player who runs into it.
 public class PlayerTrigger : MonoBehaviour
 {
     public Vector3 Direction;

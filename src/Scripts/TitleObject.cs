@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// The game's 3D title by the start of the road: placed for the skin's level, day or night look.
 public class TitleObject : MonoBehaviour
 {
     public GameObject Visual;

@@ -2,11 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>
-/// Chooses the skin the claw machine gives, weighted by Player.DropWeight (0 = never).
-/// Hard and Extreme skins come only once the player completed such a level, or when nothing easier is left;
-/// each skin drops once before any repeats (the dropped ones are kept in PlayerPrefs by Save).
-/// </summary>
 public class SkinRandomizer : MonoBehaviour
 {
     public const string PLAYER_COMPLETED_HARD = "PlayerCompletedHard";

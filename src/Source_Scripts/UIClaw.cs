@@ -1,10 +1,6 @@
 using System.Collections;
 using UnityEngine;
 
-/// <summary>
-/// The claw of the skins machine: goes down to the skin the belt stopped on, takes it up,
-/// then hands over to the machine (UISkinsMachineController.OnSkinUnlocked).
-/// </summary>
 public class UIClaw : MonoBehaviour
 {
     public UISkinsMachineController machine;

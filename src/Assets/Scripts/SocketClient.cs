@@ -6,12 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
-/// <summary>
-/// SNTP client for GameSession's clock correction. StartClient sends one request on a worker thread, with a short
-/// timeout, to the server named by the NTP_SERVER environment variable, else the "NtpServer" pref, else pool.ntp.org
-/// ("host" or "host:port"). The reply reaches GameSession.OnNTPTimeRecieved on the main thread, from Update;
-/// without a reply the clock stays as it is.
-/// </summary>
 public class SocketClient : MonoBehaviour
 {
     public const string DefaultServer = "pool.ntp.org";

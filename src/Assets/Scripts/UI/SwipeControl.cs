@@ -1,12 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Paging by swipe (after Markus Hofer's SwipeControl): smoothValue eases toward the page currentValue (0..maxValue).
-/// With allowInput a horizontal drag inside the mouse rect turns pages: kLen pages a rect width dragged,
-/// plus kVel pages a rect width a second of the speed over the last LastMouseDataSize pointer samples;
-/// with clickEdgeToSwitch a click near the rect's left or right edge turns one page.
-/// </summary>
 public class SwipeControl : MonoBehaviour
 {
     public bool allowInput = true;

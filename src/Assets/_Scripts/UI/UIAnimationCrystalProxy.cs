@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// On each crystal Image of a UIPanelCrystals: relays the events of its "CrystalUnlock" clip to the panel.
-/// </summary>
 public class UIAnimationCrystalProxy : MonoBehaviour
 {
     public int index;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// A skin's weather (rain, snow...) around the player: its particles and sound run while the player runs.
 public class WeatherEffect : MonoBehaviour
 {
     private ParticleSystem[] particles;

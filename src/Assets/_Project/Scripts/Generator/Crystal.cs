@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// A crystal over a platform (cell code 101): the player picks it up by running through it.
 public class Crystal : MonoBehaviour
 {
     // the crystal's bit among the level's three (0 past them)

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Across the road past the level's last row: the player who reaches it has completed the level.
 public class LevelFinish : MonoBehaviour
 {
     void OnTriggerEnter(Collider coll)

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Drives the music platforms (MusicPlatformMover): their height follows the beat of the music that plays.
 public class MusicVisualizer : MonoBehaviour
 {
     public static int VisibleMusicPlatformsCount;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-// One row of the road: its platforms by column and the collider (layer "Rows") that Player's ray finds under it.
 public class PlatformsRow : MonoBehaviour
 {
     public BoxCollider collide;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Builds the road: rows of platforms from the Generator's cells, turned where the DirectionChanger says, ahead of the
-// player, and gives the rows behind it back to the pool.
 public class Spawner : MonoBehaviour
 {
     private const float PlayerHeight = 0.6f;

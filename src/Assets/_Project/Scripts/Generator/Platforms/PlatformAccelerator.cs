@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Speeds the player up (or slows it down) while it runs on; Player goes back to its speed on the next plain platform.
 public class PlatformAccelerator : PlatformBase
 {
     public float Acceleration = 3f;

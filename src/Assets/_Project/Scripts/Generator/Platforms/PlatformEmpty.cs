@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// A hole: its collider, tagged "DeathTrigger", drops the player who runs over it while it is active.
 public class PlatformEmpty : PlatformBase
 {
     public bool IsActive = true;

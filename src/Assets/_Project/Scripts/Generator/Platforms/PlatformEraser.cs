@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Lava: the player sinks while it runs on it, and dies once it has sunk deeper than MaxEraseValue.
 public class PlatformEraser : PlatformBase
 {
     public static float MaxEraseValue = 0.5f;

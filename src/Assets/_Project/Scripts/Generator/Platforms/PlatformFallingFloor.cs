@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// A floor that falls away, leaving a hole, when the player comes within FallRowsAhead rows of it.
 public class PlatformFallingFloor : PlatformEmpty
 {
     public int FallRowsAhead = 3;

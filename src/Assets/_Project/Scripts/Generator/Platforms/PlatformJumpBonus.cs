@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Throws the player JumpLength rows ahead.
 public class PlatformJumpBonus : PlatformBase
 {
     public static float JumpHeight = 2f;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Shows the swipe tutorial when the player reaches its row (tutorial levels); the row shows it once.
 public class PlatformTutorial : PlatformBase
 {
     public static TutorialType currentActiveTutorial;
