@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -20,18 +19,7 @@ public class SettingsStorage
         set
         {
             values[key] = value;
-            Save();
         }
-    }
-
-    private void Save()
-    {
-        var lines = new List<string>();
-        foreach (var pair in values)
-        {
-            lines.Add(pair.Key + "=" + System.Convert.ToString(pair.Value, CultureInfo.InvariantCulture));
-        }
-        File.WriteAllLines(ConfigPath, lines);
     }
 
     public static void DeleteConfigFile()

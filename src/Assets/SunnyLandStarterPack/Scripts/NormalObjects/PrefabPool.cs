@@ -23,15 +23,7 @@ public class PrefabPool : MonoBehaviour
             }
         }
 
-        GameObject obj = null;
-        while (!obj && free.Count > 0)
-        {
-            obj = free.Pop();
-        }
-        if (!obj)
-        {
-            obj = Create();
-        }
+        GameObject obj = free.Count > 0 ? free.Pop() : Create();
         inUse.Add(obj);
         obj.SetActive(true);
         return obj;
@@ -39,12 +31,7 @@ public class PrefabPool : MonoBehaviour
 
     public void ReturnToPool(GameObject obj)
     {
-        int index = inUse.FindIndex(o => ReferenceEquals(o, obj));
-        if (index < 0)
-        {
-            return;
-        }
-        inUse.RemoveAt(index);
+        inUse.Remove(obj);
         obj.SetActive(false);
         obj.transform.SetParent(transform, false);
         free.Push(obj);
@@ -54,12 +41,8 @@ public class PrefabPool : MonoBehaviour
     {
         foreach (var obj in inUse.ToArray())
         {
-            if (obj)
-            {
-                ReturnToPool(obj);
-            }
+            ReturnToPool(obj);
         }
-        inUse.Clear();
     }
 
     private GameObject Create()
