@@ -1,22 +1,16 @@
 using System;
-using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 using UnityEngine;
 
 public class SocketClient : MonoBehaviour
 {
-    public const string DefaultServer = "pool.ntp.org";
-    public const string ServerEnvVar = "NTP_SERVER";
     public const string ServerPrefsKey = "NtpServer";
-    private const int NtpPort = 123;
-    private const int TimeoutMs = 1500;
 
     private static SocketClient instance;
-    private static readonly ConcurrentQueue<byte[]> replies = new ConcurrentQueue<byte[]>();
-    private static readonly ConcurrentQueue<string> failures = new ConcurrentQueue<string>();
+    private static byte[] reply;
+    private static string error;
 
     public static void StartClient()
     {
@@ -24,69 +18,64 @@ public class SocketClient : MonoBehaviour
         {
             instance = new GameObject("SocketClient").AddComponent<SocketClient>();
         }
-        string server = Environment.GetEnvironmentVariable(ServerEnvVar);
+        string server = Environment.GetEnvironmentVariable("NTP_SERVER");
         if (string.IsNullOrEmpty(server))
         {
-            server = PlayerPrefs.GetString(ServerPrefsKey, DefaultServer);
+            server = PlayerPrefs.GetString(ServerPrefsKey, "pool.ntp.org");
         }
-        Task.Run(() => Request(server));
+        Thread thread = new Thread(() => Request(server));
+        thread.IsBackground = true;
+        thread.Start();
     }
 
-    private static async Task Request(string server)
+    private static void Request(string server)
     {
         try
         {
             string host = server;
-            int port = NtpPort;
+            int port = 123;
             int colon = server.LastIndexOf(':');
-            if (colon > 0 && int.TryParse(server.Substring(colon + 1), out port))
+            if (colon > 0)
             {
                 host = server.Substring(0, colon);
-            }
-            else
-            {
-                port = NtpPort;
+                port = int.Parse(server.Substring(colon + 1));
             }
 
-            using (CancellationTokenSource timeout = new CancellationTokenSource(TimeoutMs))
+            byte[] ntpData = new byte[48];
+            ntpData[0] = 0x1B;
+
+            var addresses = Dns.GetHostAddresses(host);
+            var ipEndPoint = new IPEndPoint(addresses[0], port);
+            using (var socket = new Socket(ipEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
             {
-                IPAddress[] addresses = await Dns.GetHostAddressesAsync(host, timeout.Token);
-                IPAddress address = Array.Find(addresses, a => a.AddressFamily == AddressFamily.InterNetwork) ?? addresses[0];
-                using (UdpClient udp = new UdpClient(address.AddressFamily))
-                {
-                    udp.Connect(address, port);
-                    byte[] request = new byte[48];
-                    request[0] = 0x1B; // version 3, mode 3 (client)
-                    await udp.SendAsync(request, timeout.Token);
-                    byte[] reply = (await udp.ReceiveAsync(timeout.Token)).Buffer;
-                    // a server's reply (mode 4), not a "kiss-o'-death" (stratum 0)
-                    if (reply.Length < 48 || (reply[0] & 7) != 4 || reply[1] == 0)
-                    {
-                        throw new InvalidOperationException("not an SNTP reply from " + server);
-                    }
-                    replies.Enqueue(reply);
-                }
+                socket.Connect(ipEndPoint);
+                socket.ReceiveTimeout = 1000;
+                socket.Send(ntpData);
+                socket.Receive(ntpData);
             }
+
+            reply = ntpData;
         }
         catch (Exception e)
         {
-            failures.Enqueue(e.Message);
+            error = e.Message;
         }
     }
 
     private void Update()
     {
-        string failure;
-        while (failures.TryDequeue(out failure))
+        if (error != null)
         {
-            Debug.Log("Could not get NTP time: " + failure);
+            Debug.Log("Could not get NTP time: " + error);
+            error = null;
         }
-        byte[] reply;
-        while (replies.TryDequeue(out reply))
+        byte[] ntpData = reply;
+        if (ntpData != null)
         {
+            reply = null;
             if (GameSession.Instance)
             {
-                GameSession.Instance.OnNTPTimeRecieved(reply);
+                GameSession.Instance.OnNTPTimeRecieved(ntpData);
             }
         }
     }
