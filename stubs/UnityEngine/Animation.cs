@@ -7,16 +7,11 @@ using System.Text;
 namespace UnityEngine
 {
     public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 
     public class AnimationEvent
     {
         public string functionName = "";
         public float time;
-        public string stringParameter = "";
-        public float floatParameter;
-        public int intParameter;
-        public Object objectReferenceParameter;
     }
 
     public class AnimationClip : Object
@@ -25,8 +20,6 @@ namespace UnityEngine
 
         // Unity derives the length from the clip's curves; here the scene sets it.
         public float length { get; set; }
-        public WrapMode wrapMode { get; set; }
-        public bool isLooping { get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; } }
 
         public AnimationEvent[] events
         {
@@ -82,8 +75,6 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { Floats[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { Floats[id] = value; }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-        public float GetFloat(int id) { float v; return Floats.TryGetValue(id, out v) ? v : 0f; }
         public void SetBool(string name, bool value) { Bools[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { Bools[id] = value; }
         public bool GetBool(string name) { return GetBool(StringToHash(name)); }
@@ -116,8 +107,7 @@ namespace UnityEngine
             stateTime = 0f;
             if (clip == null) return;
             float len = clip.length;
-            if (clip.isLooping && len > 0f) stateTime = (normalizedTime - (float)Math.Floor(normalizedTime)) * len;
-            else stateTime = Mathf.Clamp(normalizedTime * len, 0f, len);
+            stateTime = Mathf.Clamp(normalizedTime * len, 0f, len);
         }
 
         AnimationClip FindClip(int hash)
@@ -145,36 +135,20 @@ namespace UnityEngine
             bool inclusive = first;
             first = false;
             int s = serial;
-            if (!clip.isLooping || len <= 0f)
-            {
-                if (to >= len) { to = len; finished = true; }
-                stateTime = to;
-                Fire(from, to, inclusive, s);
-                return;
-            }
-            for (int wraps = 0; wraps < 1000; wraps++)
-            {
-                if (to < len) { stateTime = to; Fire(from, to, inclusive, s); return; }
-                stateTime = 0f;
-                if (!Fire(from, len, inclusive, s)) return;
-                from = 0f; to -= len; inclusive = true;
-            }
+            if (to >= len) { to = len; finished = true; }
+            stateTime = to;
+            Fire(from, to, inclusive, s);
         }
 
-        // Sends the events with from < time <= to (from <= time on the first advance); false once the state was changed or the animator destroyed.
-        bool Fire(float from, float to, bool inclusive, int s)
+        // Sends the events with from < time <= to (from <= time on the first advance); stops once the state was changed or the animator destroyed.
+        void Fire(float from, float to, bool inclusive, int s)
         {
             foreach (var e in clip.events)
             {
                 if (e.time > to || (inclusive ? e.time < from : e.time <= from)) continue;
-                object p = e.objectReferenceParameter != null ? e.objectReferenceParameter
-                    : !string.IsNullOrEmpty(e.stringParameter) ? e.stringParameter
-                    : e.floatParameter != 0f ? e.floatParameter
-                    : e.intParameter != 0 ? (object)e.intParameter : null;
-                gameObject.SendMessage(e.functionName, p, SendMessageOptions.DontRequireReceiver);
-                if (this == null || serial != s) return false;
+                gameObject.SendMessage(e.functionName, null, SendMessageOptions.DontRequireReceiver);
+                if (this == null || serial != s) return;
             }
-            return true;
         }
     }
 }

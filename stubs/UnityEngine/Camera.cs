@@ -25,7 +25,6 @@ namespace UnityEngine
         public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
         public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
         public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
-        public RenderingPath renderingPath { get { return m_RenderingPath; } set { m_RenderingPath = value; } }
         // The player settings of a mobile build render forward.
         public RenderingPath actualRenderingPath { get { return m_RenderingPath == RenderingPath.UsePlayerSettings ? RenderingPath.Forward : m_RenderingPath; } }
         public float aspect { get { return Screen.height > 0 ? (float)Screen.width / Screen.height : 1f; } }

@@ -29,7 +29,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
         public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
@@ -73,27 +72,12 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.Where(c => c.Runs(routine)).ToList()) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in coroutines.ToList()) c.Stop(); }
 
-        public void Invoke(string methodName, float time) { StartInvoke(methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { StartInvoke(methodName, time, repeatRate); }
-        public void CancelInvoke() { foreach (var c in coroutines.Where(c => c.invokeName != null).ToList()) c.Stop(); }
-        public void CancelInvoke(string methodName) { foreach (var c in coroutines.Where(c => c.invokeName == methodName).ToList()) c.Stop(); }
-        public bool IsInvoking(string methodName) { return coroutines.Any(c => c.invokeName == methodName); }
-        void StartInvoke(string methodName, float time, float repeat)
-        {
-            var c = StartCoroutine(InvokeRoutine(methodName, time, repeat));
-            if (c != null) c.invokeName = methodName;
-        }
-        IEnumerator InvokeRoutine(string methodName, float time, float repeat)
+        public void Invoke(string methodName, float time) { StartCoroutine(InvokeRoutine(methodName, time)); }
+        IEnumerator InvokeRoutine(string methodName, float time)
         {
             yield return new WaitForSeconds(time);
-            do
-            {
-                if (enabled) Engine.Call(this, methodName, null);
-                if (repeat >= 0f) yield return new WaitForSeconds(repeat);
-            } while (repeat >= 0f);
+            if (enabled) Engine.Call(this, methodName, null);
         }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }

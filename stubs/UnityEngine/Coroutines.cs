@@ -43,7 +43,6 @@ namespace UnityEngine
         readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         readonly IEnumerator root;
-        internal string invokeName;
         internal bool done;
         internal Wait wait;
         float resumeAt;

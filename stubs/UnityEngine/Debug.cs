@@ -6,16 +6,13 @@ namespace UnityEngine
     public static class Debug
     {
         public static event Action<string> Logged;
-        public static bool isDebugBuild { get { return false; } }
         static void Write(string kind, object message) { Logged?.Invoke(kind + (message == null ? "Null" : message.ToString())); }
         public static void Log(object message) { Write("", message); }
         public static void Log(object message, Object context) { Write("", message); }
-        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
         public static void LogWarning(object message) { Write("Warning: ", message); }
         public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
         public static void LogError(object message) { Write("Error: ", message); }
         public static void LogError(object message, Object context) { Write("Error: ", message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
         public static void LogException(Exception exception) { Engine.LastException = exception; Write("Exception: ", exception); }
         public static void Break() { Write("", "Debug.Break"); }
     }

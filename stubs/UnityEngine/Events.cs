@@ -15,7 +15,6 @@ namespace UnityEngine.Events
         internal void Remove(Delegate d) { if (listeners != null) listeners.Remove(d); }
         // As Unity: the listeners present when Invoke starts are the ones called.
         internal Delegate[] Snapshot() { return listeners == null ? new Delegate[0] : listeners.ToArray(); }
-        public void RemoveAllListeners() { if (listeners != null) listeners.Clear(); }
         // The scene's wiring is what Unity keeps as persistent calls: the host looks a handler up by them.
         public int GetPersistentEventCount() { return listeners == null ? 0 : listeners.Count; }
         public Object GetPersistentTarget(int index) { return listeners[index].Target as Object; }

@@ -24,13 +24,9 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static bool touchSupported { get; set; } = true;
-        public static bool multiTouchEnabled { get; set; } = true;
         public static int touchCount { get { return currentTouches.Length; } }
         public static Touch[] touches { get { return currentTouches.ToArray(); } }
-        public static Touch GetTouch(int index) { return currentTouches[index]; }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
         public static bool GetMouseButton(int button) { return button == 0 && held; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && held && !wasHeld; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && !held && wasHeld; }

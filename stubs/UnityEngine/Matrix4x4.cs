@@ -68,16 +68,6 @@ namespace UnityEngine
             m10 * v.x + m11 * v.y + m12 * v.z,
             m20 * v.x + m21 * v.y + m22 * v.z);
 
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                var r = new Matrix4x4();
-                for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i];
-                return r;
-            }
-        }
-
         public Matrix4x4 inverse => Inverse(this);
 
         public static Matrix4x4 Inverse(Matrix4x4 m)
@@ -108,13 +98,6 @@ namespace UnityEngine
             return r;
         }
 
-        public static Matrix4x4 Translate(Vector3 v)
-        {
-            Matrix4x4 r = identity;
-            r.m03 = v.x; r.m13 = v.y; r.m23 = v.z;
-            return r;
-        }
-
         public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
 
         public static Matrix4x4 Rotate(Quaternion q)
@@ -139,17 +122,6 @@ namespace UnityEngine
             r.m02 *= s.z; r.m12 *= s.z; r.m22 *= s.z;
             r.m03 = pos.x; r.m13 = pos.y; r.m23 = pos.z;
             return r;
-        }
-
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float cotangent = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad / 2f);
-            float deltaZ = zNear - zFar;
-            return new Matrix4x4
-            {
-                m00 = cotangent / aspect, m11 = cotangent,
-                m22 = (zFar + zNear) / deltaZ, m23 = 2f * zNear * zFar / deltaZ, m32 = -1f
-            };
         }
 
         public bool Equals(Matrix4x4 other)

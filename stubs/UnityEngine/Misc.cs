@@ -7,8 +7,7 @@ namespace UnityEngine
 {
     public static class Handheld
     {
-        internal static int VibrateCount;
-        public static void Vibrate() { VibrateCount++; }
+        public static void Vibrate() { }
     }
 
     public class TextAsset : Object

@@ -47,7 +47,6 @@ namespace UnityEngine
 
         public bool isPlaying { get { return Alive && !paused; } }
         public bool isPaused { get { return Alive && paused; } }
-        public bool isStopped { get { return !Alive; } }
 
         public void Play(bool withChildren = true) { foreach (var ps in Family(withChildren)) ps.PlayOne(); }
         public void Stop(bool withChildren = true) { foreach (var ps in Family(withChildren)) { ps.playing = ps.paused = false; ps.elapsed = 0f; } }

@@ -73,7 +73,6 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        readonly HashSet<string> keywords = new HashSet<string>();
         internal Renderer instanceOwner;
 
         Material() : this(Shader.Find("Standard")) { }
@@ -83,16 +82,13 @@ namespace UnityEngine
             name = source.name;
             shader = source.shader;
             colors = new Dictionary<string, Color>(source.colors);
-            keywords = new HashSet<string>(source.keywords);
         }
 
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public void SetColor(string name, Color value) { colors[name] = value; }
         public Color GetColor(string name) { Color c; return colors.TryGetValue(name, out c) ? c : new Color(0f, 0f, 0f, 0f); }
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
+        public void DisableKeyword(string keyword) { }
     }
 
     public class Texture : Object
@@ -202,7 +198,6 @@ namespace UnityEngine
         int[] m_Triangles = new int[0];
 
         public bool isDynamic { get; private set; }
-        public int vertexCount { get { return m_Vertices.Length; } }
 
         public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = value == null ? new Vector3[0] : (Vector3[])value.Clone(); } }
         public Vector2[] uv { get { return (Vector2[])m_Uv.Clone(); } set { if (Fits(value, "uv")) m_Uv = value == null ? new Vector2[0] : (Vector2[])value.Clone(); } }
@@ -241,7 +236,6 @@ namespace UnityEngine
         Mesh m_Mesh;
         [NonSerialized] Mesh instance;
 
-        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
         // As Unity: mesh gives this filter its own copy of the shared mesh (or a new empty mesh when there is none).
         public Mesh mesh
         {
@@ -274,9 +268,6 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        static int level = 1;
-        public static string[] names { get { return new[] { "Low", "High" }; } }
-        public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { level = Math.Clamp(index, 0, names.Length - 1); }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { }
     }
 }
