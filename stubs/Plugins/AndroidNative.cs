@@ -569,8 +569,6 @@ public class AndroidNotificationBuilder
 	public string Title { get; private set; }
 	public string Message { get; private set; }
 	public int Time { get; private set; }
-	public bool Repeating { get; private set; }
-	public bool ShowIfAppForeground { get; private set; }
 
 	public AndroidNotificationBuilder(int id, string title, string message, int time)
 	{
@@ -578,17 +576,14 @@ public class AndroidNotificationBuilder
 		Title = title;
 		Message = message;
 		Time = time;
-		ShowIfAppForeground = true;
 	}
 
 	public void SetRepeating(bool repeating)
 	{
-		Repeating = repeating;
 	}
 
 	public void ShowIfAppIsForeground(bool show)
 	{
-		ShowIfAppForeground = show;
 	}
 }
 

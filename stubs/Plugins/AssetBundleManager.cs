@@ -8,11 +8,6 @@ namespace AssetBundles
 	public class LoadedAssetBundle
 	{
 		public AssetBundle m_AssetBundle;
-
-		public LoadedAssetBundle(AssetBundle assetBundle)
-		{
-			m_AssetBundle = assetBundle;
-		}
 	}
 
 	// an IEnumerator to yield: the request takes one frame, then it is done (here always with an error)
@@ -77,30 +72,23 @@ namespace AssetBundles
 
 	public class AssetBundleLoadAssetOperation : AssetBundleLoadOperation
 	{
-		readonly string bundleName, assetName;
-		readonly Type type;
-		UnityEngine.Object asset;
+		readonly string bundleName;
 
-		public AssetBundleLoadAssetOperation(string bundleName, string assetName, Type type)
+		public AssetBundleLoadAssetOperation(string bundleName)
 		{
 			this.bundleName = bundleName;
-			this.assetName = assetName;
-			this.type = type;
 		}
 
 		protected override string Load()
 		{
 			string error;
-			var bundle = AssetBundleManager.GetLoadedAssetBundle(bundleName, out error);
-			if (bundle == null) return error;
-			asset = bundle.m_AssetBundle.LoadAsset(assetName);
-			if (asset != null && !type.IsInstanceOfType(asset)) asset = null;
-			return asset == null ? "There is no asset " + assetName + " in " + bundleName : null;
+			AssetBundleManager.GetLoadedAssetBundle(bundleName, out error);
+			return error;
 		}
 
 		public T GetAsset<T>() where T : UnityEngine.Object
 		{
-			return asset as T;
+			return null;
 		}
 	}
 
@@ -134,7 +122,7 @@ namespace AssetBundles
 
 		public static AssetBundleLoadAssetOperation LoadAssetAsync(string assetBundleName, string assetName, Type type)
 		{
-			return new AssetBundleLoadAssetOperation(assetBundleName, assetName, type);
+			return new AssetBundleLoadAssetOperation(assetBundleName);
 		}
 
 		internal static void OperationStarted()

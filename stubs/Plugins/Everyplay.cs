@@ -1,5 +1,4 @@
 // Stand-in of the Everyplay SDK (gameplay recording and sharing): not supported on this device; its calls keep their state.
-using System.Collections.Generic;
 using UnityEngine;
 
 public static class Everyplay
@@ -10,9 +9,7 @@ public static class Everyplay
 	public static event WasClosedDelegate WasClosed = delegate { };
 	public static event ReadyForRecordingDelegate ReadyForRecording = delegate { };
 
-	static bool recording, paused;
-	static Texture2D thumbnailTarget;
-	static readonly Dictionary<string, object> metadata = new Dictionary<string, object>();
+	static bool recording;
 
 	public static bool IsSupported()
 	{
@@ -29,42 +26,30 @@ public static class Everyplay
 		return recording;
 	}
 
-	public static bool IsPaused()
-	{
-		return paused;
-	}
-
 	public static void StartRecording()
 	{
 		recording = true;
-		paused = false;
-		metadata.Clear();
 	}
 
 	public static void StopRecording()
 	{
 		recording = false;
-		paused = false;
 	}
 
 	public static void PauseRecording()
 	{
-		if (recording) paused = true;
 	}
 
 	public static void ResumeRecording()
 	{
-		paused = false;
 	}
 
 	public static void SetMetadata(string key, object value)
 	{
-		metadata[key] = value;
 	}
 
 	public static void SetThumbnailTargetTexture(Texture2D texture)
 	{
-		thumbnailTarget = texture;
 	}
 
 	// no video is recorded here, so the thumbnail texture keeps its pixels

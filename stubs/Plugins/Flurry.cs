@@ -37,12 +37,10 @@ namespace Analytics
 
 	public sealed class Flurry : MonoSingleton<Flurry>
 	{
-		LogLevel logLevel;
 		readonly List<string> timedEvents = new List<string>();
 
 		public void SetLogLevel(LogLevel level)
 		{
-			logLevel = level;
 		}
 
 		public void StartSession(string iOSApiKey, string androidApiKey)

@@ -33,25 +33,11 @@ public class SupersonicError
 
 public class SupersonicPlacement
 {
-	readonly string placementName;
-	readonly string rewardName;
 	readonly int rewardAmount;
 
-	public SupersonicPlacement(string placementName, string rewardName, int rewardAmount)
+	public SupersonicPlacement(int rewardAmount)
 	{
-		this.placementName = placementName;
-		this.rewardName = rewardName;
 		this.rewardAmount = rewardAmount;
-	}
-
-	public string getPlacementName()
-	{
-		return placementName;
-	}
-
-	public string getRewardName()
-	{
-		return rewardName;
 	}
 
 	public int getRewardAmount()
@@ -68,13 +54,13 @@ public class Supersonic
 	// the placements configured on the mediation dashboard
 	public static readonly Dictionary<string, SupersonicPlacement> Placements = new Dictionary<string, SupersonicPlacement>
 	{
-		{ "DefaultRewardedVideo", new SupersonicPlacement("DefaultRewardedVideo", "Minutes", 3) }
+		{ "DefaultRewardedVideo", new SupersonicPlacement(3) }
 	};
 
 	static Supersonic agent;
 	static bool closeNextVideoEarly;
 
-	bool started, videoInitialized, interstitialInitialized, interstitialReady, paused;
+	bool started, videoInitialized, interstitialInitialized, interstitialReady;
 
 	public static Supersonic Agent
 	{
@@ -93,12 +79,10 @@ public class Supersonic
 
 	public void onPause()
 	{
-		paused = true;
 	}
 
 	public void onResume()
 	{
-		paused = false;
 	}
 
 	public void initRewardedVideo(string appKey, string userId)
