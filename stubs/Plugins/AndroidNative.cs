@@ -571,8 +571,6 @@ public class AndroidNotificationBuilder
 	public string Title { get; private set; }
 	public string Message { get; private set; }
 	public int Time { get; private set; }
-	public bool Repeating { get; private set; }
-	public bool ShowIfAppForeground { get; private set; }
 
 	public AndroidNotificationBuilder(int id, string title, string message, int time)
 	{
@@ -580,17 +578,14 @@ public class AndroidNotificationBuilder
 		Title = title;
 		Message = message;
 		Time = time;
-		ShowIfAppForeground = true;
 	}
 
 	public void SetRepeating(bool repeating)
 	{
-		Repeating = repeating;
 	}
 
 	public void ShowIfAppIsForeground(bool show)
 	{
-		ShowIfAppForeground = show;
 	}
 }
 
