@@ -174,7 +174,8 @@ public static class AndroidInAppPurchaseManager
 	public static event Action<BillingResult> ActionProductPurchased = delegate { };
 	public static event Action<BillingResult> ActionProductConsumed = delegate { };
 
-	static bool nextPurchasePaid;
+	// set in the running engine: its client is gone after Engine.Reset (a new start), and the flag with it
+	static AN_InAppClient nextPurchasePaid;
 
 	public static AN_InAppClient Client
 	{
@@ -184,13 +185,13 @@ public static class AndroidInAppPurchaseManager
 	// for tests only: the next purchase is paid (every other purchase is answered unpaid)
 	public static void TestMakeNextPurchaseSucceed()
 	{
-		nextPurchasePaid = true;
+		nextPurchasePaid = Client;
 	}
 
 	internal static bool TakePayment()
 	{
 		bool paid = nextPurchasePaid;
-		nextPurchasePaid = false;
+		nextPurchasePaid = null;
 		return paid;
 	}
 

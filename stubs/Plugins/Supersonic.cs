@@ -72,7 +72,8 @@ public class Supersonic
 	};
 
 	static Supersonic agent;
-	static bool closeNextVideoEarly;
+	// set in the running engine: its runner is gone after Engine.Reset (a new start), and the flag with it
+	static SupersonicEvents closeNextVideoEarly;
 
 	bool started, videoInitialized, interstitialInitialized, interstitialReady, paused;
 
@@ -130,7 +131,7 @@ public class Supersonic
 	// for tests: the user closes the next rewarded video before its end (opened and closed, not rewarded)
 	public static void TestCloseNextVideoEarly()
 	{
-		closeNextVideoEarly = true;
+		closeNextVideoEarly = SupersonicEvents.Runner();
 	}
 
 	// opened, rewarded and closed on the next three frames
@@ -144,7 +145,7 @@ public class Supersonic
 		var placement = getPlacementInfo("DefaultRewardedVideo");
 		Debug.Log("Supersonic: rewarded video shown");
 		SupersonicEvents.Later(1, SupersonicEvents.RewardedVideoAdOpened);
-		if (closeNextVideoEarly) closeNextVideoEarly = false;
+		if (closeNextVideoEarly) closeNextVideoEarly = null;
 		else SupersonicEvents.Later(2, () => SupersonicEvents.RewardedVideoAdRewarded(placement));
 		SupersonicEvents.Later(3, SupersonicEvents.RewardedVideoAdClosed);
 	}
