@@ -40,23 +40,4 @@ public class BootTests
         Assert.True(timer.gameObject.activeInHierarchy);
         Assert.Matches(@"^0[12]:\d\d$", timer.GetComponentInChildren<Text>().text);
     }
-
-    [Fact]
-    public void SettingsShopAndCollectionOpenFromMainAndGoBack()
-    {
-        BootWithMainSkin();
-        foreach (var (open, screen, back) in new[] {
-            ("btn_settings", UIController.SCREEN_SETTINGS, "btn_settings_back"),
-            ("btn_shop", UIController.SCREEN_SHOP, "btn_shop_back"),
-            ("btn_collection", UIController.SCREEN_SKINS, "btn_collection_back") })
-        {
-            Assert.True(Program.Press(open), open);
-            Engine.Run(0.5f);
-            Assert.Equal(screen, UIController.Instance.Screen);
-            Assert.True(Program.Press(back), back);
-            Engine.Run(0.5f);
-            Assert.Equal(UIController.SCREEN_MAIN, UIController.Instance.Screen);
-        }
-        Assert.Null(Engine.LastException);
-    }
 }

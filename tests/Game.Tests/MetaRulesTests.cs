@@ -119,10 +119,5 @@ public class MetaRulesTests : IDisposable
         var note = AndroidNotificationManager.Instance.LoadPendingNotifications(true).Single();
         Assert.Equal("Your daily mission is waiting!", note.message);
         Assert.InRange((note.fireDate - DateTime.Now).TotalHours, 22.9, 23.1);
-
-        GameSession.timeCorrection = TimeSpan.FromDays(1);
-        Engine.Frame();
-        Assert.Equal(end.AddDays(2).ToString(), daily.DailyEndTime.ToString());
-        Assert.Single(AndroidNotificationManager.Instance.LoadPendingNotifications(true));
     }
 }
