@@ -11,8 +11,8 @@ public class MetaJobsTests : IDisposable
     // the game clock's correction is static: what a test moved is put back
     public void Dispose() { GameSession.timeCorrection = TimeSpan.Zero; }
 
-    // A player who already has a main skin with time left (and, when asked, levels completed and unlocked skins).
-    internal static void Returning(int secondsLeft = 150, int levelsCompleted = 0, params int[] unlocked)
+    // A player who already has a main skin with time left (and, when asked, levels completed and unlocked skins, or a DEV_MODE build).
+    internal static void Returning(int secondsLeft = 150, int levelsCompleted = 0, bool devBuild = false, params int[] unlocked)
     {
         Fresh.Engine(loadScene: false);
         GameSession.timeCorrection = TimeSpan.Zero;
@@ -23,6 +23,7 @@ public class MetaJobsTests : IDisposable
         PlayerPrefsX.SetBool("IsTutorialCompleted", levelsCompleted > 0);
         PlayerPrefsX.SetIntArray("UnlockedSkins", unlocked);
         Scene.Load();
+        if (devBuild) GameController.Instance.DEV_MODE = true; // the scene's value, before the first frame (the UI reads it at its start)
         Program.Wait(0.5f);
     }
 
@@ -160,11 +161,12 @@ public class MetaJobsTests : IDisposable
     }
 
     [Fact]
-    public void InADevBuildTheDevPanelAppliesItsFields()
+    public void OnlyADevBuildHasTheDevPanelWhichAppliesItsFields()
     {
         Returning();
-        GameController.Instance.DEV_MODE = true; // a dev build: no setting turns it on, only a test's own call
-        UIController.Instance.uiMenu.ShowDevPanel();
+        Assert.False(Program.Press("btn_devSettings"));
+        Returning(devBuild: true);
+        Press("btn_devSettings");
         Assert.True(Program.Press("FieldInput.Type", "ed_snail_qty 5"));
         Assert.True(Program.Press("FieldInput.Type", "ed_shields_qty 3"));
         Assert.True(Program.Press("FieldInput.Flip", "cb_winbutton"));

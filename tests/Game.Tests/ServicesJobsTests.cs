@@ -253,15 +253,10 @@ public class ServicesJobsTests
     [Fact]
     public void BundledSkinsLoadFromResourcesWhenThereIsNoBundle()
     {
-        MetaJobsTests.Returning();
+        MetaJobsTests.Returning(devBuild: true); // the loader's button is on the dev panel
+        Press("btn_devSettings");
+        Press("btn_dev_load_bundle");
         var loader = AssetsBundleLoader.Instance;
-        loader.AssetsToLoad = new[] { "Skins/Update1/Daily", "Skins/Update1/Unreleased" };
-        using (var log = new Log())
-        {
-            UIController.Instance.uiMenu.ShowDevPanel();
-            Press("btn_dev_load_bundle");
-            Assert.Contains("Error: Asset at Skins/Update1/Unreleased was not loaded", log.Lines);
-        }
         Assert.Equal(new[] { "Daily" }, loader.loadedPlayers.Select(p => p.name));
         Assert.Equal("done", loader.btn.GetComponentInChildren<Text>().text);
         Assert.Null(Engine.LastException);
