@@ -1,11 +1,15 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 // What a player's progress rests on across starts and days: the rows total, the daily levels' turn.
 [Collection("Engine")]
-public class ProgressRulesTests
+public class ProgressRulesTests : IDisposable
 {
+    // the game clock's correction is static: what a test moved is put back
+    public void Dispose() { GameSession.timeCorrection = TimeSpan.Zero; }
+
     [Fact]
     public void TheRowsTotalIsKeptAcrossAStart()
     {
@@ -25,9 +29,10 @@ public class ProgressRulesTests
         var levels = new List<string>();
         for (int i = 0; i < 3; i++)
         {
-            daily.ResetDaily();
             daily.StartDailyLevel();
             levels.Add(GameController.Instance.skinsController.FindSkinByID(daily.DailySkinID).LevelPath);
+            GameSession.timeCorrection += TimeSpan.FromHours(25); // the daily ends: the game schedules the next one
+            Engine.Frame();
         }
         Assert.Equal(new[] { Skins.DailyLevels[0], Skins.DailyLevels[1], Skins.DailyLevels[0] }, levels);
     }

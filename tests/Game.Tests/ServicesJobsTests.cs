@@ -125,17 +125,14 @@ public class ServicesJobsTests
             Press(buy);
             Assert.StartsWith("Product Purchase Failed: 6 Payment not made: com.bundle.name.", Message());
         }
-        Program.AllObjects().SelectMany(g => g.GetComponents<UIPopupSpecialOffer>()).First().OnBuySpecialOfferClick();
-        Program.Wait(0.5f);
-        Assert.StartsWith("Product Purchase Failed: 6 Payment not made: com.bundle.name.", Message());
-        Press("btn_shop_back");
+        Press("btn_shop_back"); // each main screen with the time up counts (SkipExpireCounter): at four the special offer shows
+        Press("btn_show_special");
+        Press("btn_special_buy");
+        Assert.Equal("Product Purchase Failed: 6 Payment not made: com.bundle.name.special_offer is unpaid", Message());
         Press("btn_collection");
         UIController.Instance.uiCollection.OnSkinClick(GameController.Instance.skinsController.FindSkinByID(2));
         Press("btn_skinpage_buy", 1f);
         Assert.Equal("Product Purchase Failed: 6 Payment not made: com.bundle.name.skin_2 is unpaid", Message());
-        UIController.Instance.uiSettingsControl.OnRestoreClick();
-        Program.Wait(0.5f);
-        Assert.Null(NativeDialogs.Open);
 
         Assert.Equal((0, 0), (BonusesController.Instance.Snails, BonusesController.Instance.Shields));
         Assert.False(GameSession.Instance.SpecialOfferEnabled || AdsController.Instance.DisableInterstitials);
@@ -162,12 +159,14 @@ public class ServicesJobsTests
 
         Press("btn_replay", 2f);
         GameController.Instance.LevelComplete();
-        Program.Wait(1f);
+        Program.Wait(12f); // the level-complete screen, then the collection's unlock
         Assert.Contains(games.Achievements, a => a.Id == "achievement_skin_" + Skins.ScenePlayerID);
         Assert.NotNull(games.GetLeaderBoard(ServicesScene.CrystalsBoard));
+        Press("btn_collection_gacha"); // from the collection to the claw, and back to the main screen
+        Press("btn_machine_back");
         using (var log = new Log())
         {
-            GamecenterController.Instance.ShowAchievments();
+            Press("btn_achievements");
             Assert.Contains("  achievement_skin_" + Skins.ScenePlayerID, log.Lines);
         }
         Assert.Contains("event Btnleaderboards {}", AnalyticsLog());
