@@ -72,7 +72,7 @@ public class MetaRulesTests : IDisposable
     [Fact]
     public void AnSntpReplyCorrectsTheGameClockFromTheGameLoop()
     {
-        Fresh.Engine();
+        Fresh.Engine(loadScene: false);
         GameSession.timeCorrection = TimeSpan.Zero;
         using var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         var serverTime = DateTime.UtcNow.AddHours(1);
@@ -93,7 +93,7 @@ public class MetaRulesTests : IDisposable
         });
         PlayerPrefs.SetString(SocketClient.ServerPrefsKey, "127.0.0.1:" + ((IPEndPoint)server.Client.LocalEndPoint).Port);
 
-        SocketClient.StartClient();
+        Scene.Load(); // the game's start (GameSession) asks the server
         Assert.True(answered.Wait(3000));
         Assert.Equal(TimeSpan.Zero, GameSession.timeCorrection);
         for (int i = 0; i < 200 && GameSession.timeCorrection.TotalMinutes < 30; i++)

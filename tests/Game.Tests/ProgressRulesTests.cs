@@ -13,12 +13,15 @@ public class ProgressRulesTests : IDisposable
     [Fact]
     public void TheRowsTotalIsKeptAcrossAStart()
     {
-        var dir = Fresh.Engine();
-        GameController.Instance.TotalRowsPassedCount = 1234;
+        MetaJobsTests.Returning();
+        var gc = GameController.Instance;
+        Assert.True(Program.Press("btn_play")); // Level1's first block has a hole in the middle lane: the run ends there
+        Assert.True(Road.RunUntil(() => gc.IsGameOvered, 60f));
+        long total = gc.TotalRowsPassedCount;
+        Assert.True(total > 0);
         Engine.Reset();
-        Engine.DataPath = dir;
         Scene.Load();
-        Assert.Equal(1234, GameController.Instance.TotalRowsPassedCount);
+        Assert.Equal(total, GameController.Instance.TotalRowsPassedCount);
     }
 
     [Fact]

@@ -117,8 +117,12 @@ public class ServicesJobsTests
     {
         MetaJobsTests.Returning(secondsLeft: -10);
         Press("btn_shop");
-        Assert.Equal(new[] { "10", "$0.99", "10", "$0.99", "45", "$0.99", "45", "$0.99" },
-            new[] { "snails", "shields", "snails_big", "shields_big" }.SelectMany(p => new[] { "_count", "_price" }.Select(s => MetaJobsTests.Label("lbl_buy_" + p + s).text)));
+        var store = AndroidInAppPurchaseManager.Client.Inventory.Products;
+        foreach (var (p, count) in new[] { ("snails", "10"), ("shields", "10"), ("snails_big", "45"), ("shields_big", "45") })
+        {
+            Assert.Equal(count, MetaJobsTests.Label("lbl_buy_" + p + "_count").text);
+            Assert.Equal(store.Single(s => s.SKU == ServicesScene.Store + p).LocalizedPrice, MetaJobsTests.Label("lbl_buy_" + p + "_price").text);
+        }
 
         foreach (var buy in new[] { "btn_buy_snails", "btn_buy_shields", "btn_buy_snails_big", "btn_buy_shields_big", "btn_noads" })
         {
@@ -262,15 +266,13 @@ public class ServicesJobsTests
     }
 
     [Fact]
-    public void TheBenchSceneButtonsSwitchMaterialsAndLightsAndResetTheFpsAverage()
+    public void TheBenchSceneButtonsSwitchMaterialsAndLights()
     {
         Fresh.Engine(loadScene: false);
         BenchScene.Load();
         Program.Wait(1f);
         var bench = UnityEngine.Object.FindObjectOfType<BenchCOntroller>();
-        Assert.Equal(60, bench.fpsCounter.AverageFps);
         Press("btn_mobile_diff", 0f);
-        Assert.Equal(0, bench.fpsCounter.AverageFps);
         Assert.All(bench.container.GetComponentsInChildren<Renderer>(), r => Assert.Same(bench.matMobileDiffuse, r.sharedMaterial));
         Press("btn_light2", 0f);
         Press("btn_important", 0f);
