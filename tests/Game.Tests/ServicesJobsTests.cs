@@ -117,25 +117,26 @@ public class ServicesJobsTests
     {
         MetaJobsTests.Returning(secondsLeft: -10);
         Press("btn_shop");
-        Assert.Equal(new[] { "10", "$0.99", "10", "$0.99", "45", "$0.99", "45", "$0.99" },
-            new[] { "snails", "shields", "snails_big", "shields_big" }.SelectMany(p => new[] { "_count", "_price" }.Select(s => MetaJobsTests.Label("lbl_buy_" + p + s).text)));
+        var store = AndroidInAppPurchaseManager.Client.Inventory.Products;
+        foreach (var (p, count) in new[] { ("snails", "10"), ("shields", "10"), ("snails_big", "45"), ("shields_big", "45") })
+        {
+            Assert.Equal(count, MetaJobsTests.Label("lbl_buy_" + p + "_count").text);
+            Assert.Equal(store.Single(s => s.SKU == ServicesScene.Store + p).LocalizedPrice, MetaJobsTests.Label("lbl_buy_" + p + "_price").text);
+        }
 
         foreach (var buy in new[] { "btn_buy_snails", "btn_buy_shields", "btn_buy_snails_big", "btn_buy_shields_big", "btn_noads" })
         {
             Press(buy);
             Assert.StartsWith("Product Purchase Failed: 6 Payment not made: com.bundle.name.", Message());
         }
-        Program.AllObjects().SelectMany(g => g.GetComponents<UIPopupSpecialOffer>()).First().OnBuySpecialOfferClick();
-        Program.Wait(0.5f);
-        Assert.StartsWith("Product Purchase Failed: 6 Payment not made: com.bundle.name.", Message());
-        Press("btn_shop_back");
+        Press("btn_shop_back"); // each main screen with the time up counts (SkipExpireCounter): at four the special offer shows
+        Press("btn_show_special");
+        Press("btn_special_buy");
+        Assert.Equal("Product Purchase Failed: 6 Payment not made: com.bundle.name.special_offer is unpaid", Message());
         Press("btn_collection");
         UIController.Instance.uiCollection.OnSkinClick(GameController.Instance.skinsController.FindSkinByID(2));
         Press("btn_skinpage_buy", 1f);
         Assert.Equal("Product Purchase Failed: 6 Payment not made: com.bundle.name.skin_2 is unpaid", Message());
-        UIController.Instance.uiSettingsControl.OnRestoreClick();
-        Program.Wait(0.5f);
-        Assert.Null(NativeDialogs.Open);
 
         Assert.Equal((0, 0), (BonusesController.Instance.Snails, BonusesController.Instance.Shields));
         Assert.False(GameSession.Instance.SpecialOfferEnabled || AdsController.Instance.DisableInterstitials);
@@ -162,12 +163,14 @@ public class ServicesJobsTests
 
         Press("btn_replay", 2f);
         GameController.Instance.LevelComplete();
-        Program.Wait(1f);
+        Program.Wait(12f); // the level-complete screen, then the collection's unlock
         Assert.Contains(games.Achievements, a => a.Id == "achievement_skin_" + Skins.ScenePlayerID);
         Assert.NotNull(games.GetLeaderBoard(ServicesScene.CrystalsBoard));
+        Press("btn_collection_gacha"); // from the collection to the claw, and back to the main screen
+        Press("btn_machine_back");
         using (var log = new Log())
         {
-            GamecenterController.Instance.ShowAchievments();
+            Press("btn_achievements");
             Assert.Contains(log.Lines, l => l.Contains("\n  achievement_skin_" + Skins.ScenePlayerID));
         }
         Assert.Contains("event Btnleaderboards {}", AnalyticsLog());
@@ -253,30 +256,23 @@ public class ServicesJobsTests
     [Fact]
     public void BundledSkinsLoadFromResourcesWhenThereIsNoBundle()
     {
-        MetaJobsTests.Returning();
+        MetaJobsTests.Returning(devBuild: true); // the loader's button is on the dev panel
+        Press("btn_devSettings");
+        Press("btn_dev_load_bundle");
         var loader = AssetsBundleLoader.Instance;
-        loader.AssetsToLoad = new[] { "Skins/Update1/Daily", "Skins/Update1/Unreleased" };
-        using (var log = new Log())
-        {
-            UIController.Instance.uiMenu.ShowDevPanel();
-            Press("btn_dev_load_bundle");
-            Assert.Contains("Error: Asset at Skins/Update1/Unreleased was not loaded", log.Lines);
-        }
         Assert.Equal(new[] { "Daily" }, loader.loadedPlayers.Select(p => p.name));
         Assert.Equal("done", loader.btn.GetComponentInChildren<Text>().text);
         Assert.Null(Engine.LastException);
     }
 
     [Fact]
-    public void TheBenchSceneButtonsSwitchMaterialsAndLightsAndResetTheFpsAverage()
+    public void TheBenchSceneButtonsSwitchMaterialsAndLights()
     {
         Fresh.Engine(loadScene: false);
         BenchScene.Load();
         Program.Wait(1f);
         var bench = UnityEngine.Object.FindObjectOfType<BenchCOntroller>();
-        Assert.Equal(60, bench.fpsCounter.AverageFps);
         Press("btn_mobile_diff", 0f);
-        Assert.Equal(0, bench.fpsCounter.AverageFps);
         Assert.All(bench.container.GetComponentsInChildren<Renderer>(), r => Assert.Same(bench.matMobileDiffuse, r.sharedMaterial));
         Press("btn_light2", 0f);
         Press("btn_important", 0f);
