@@ -157,6 +157,13 @@ public class MetaJobsTests : IDisposable
         Program.Wait(0.5f);
         Assert.False(SfxController.Instance.SoundOn || SfxController.Instance.MusicOn);
         Assert.Equal("ru", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+
+        Press("btn_play", 1f); // the pause menu's toggle shows the setting, and turns it back on
+        Press("btn_pause");
+        var sound = UIController.Instance.btn_pause_sound;
+        Assert.False(sound.IsON);
+        Press("btn_pause_sound");
+        Assert.True(SfxController.Instance.SoundOn && sound.IsON);
         Assert.Null(Engine.LastException);
     }
 
