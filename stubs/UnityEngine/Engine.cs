@@ -47,6 +47,7 @@ namespace UnityEngine
         {
             foreach (var c in objects.ToList().SelectMany(g => g.components.ToList())) FillFields(c, 0);
             loading = false;
+            foreach (var canvas in objects.ToList().SelectMany(g => g.components.OfType<Canvas>())) canvas.Place(true);
             foreach (var go in objects.ToList())
                 if (!go.destroyed && go.activeInHierarchy && !IsAsset(go))
                     foreach (var mb in go.components.OfType<MonoBehaviour>().ToList()) Awaken(mb);
@@ -106,6 +107,7 @@ namespace UnityEngine
             Animator.UpdateAll();
             AudioSource.UpdateAll();
             foreach (var mb in Running()) if (mb.started) Call(mb, "LateUpdate", null);
+            foreach (var canvas in Live<Canvas>().ToList()) canvas.Place(false);
             Resume(Coroutine.Wait.EndOfFrame);
             foreach (var d in destroyQueue.Where(d => d.Value <= Time.time).ToList())
             {

@@ -8,7 +8,18 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
+        [SerializeField] Vector3 m_CameraOffset;
         public RenderMode renderMode { get; set; }
+
+        // Called by the engine when the scene is set up, then each frame after LateUpdate: a ScreenSpaceCamera canvas keeps
+        // the place before the main camera that the scene gave it, wherever the camera has moved; a WorldSpace one stays put.
+        internal void Place(bool sceneSetUp)
+        {
+            var cam = Camera.main;
+            if (cam == null) return;
+            if (sceneSetUp) m_CameraOffset = transform.position - cam.transform.position;
+            else if (enabled && renderMode == RenderMode.ScreenSpaceCamera) transform.position = cam.transform.position + m_CameraOffset;
+        }
     }
 
     public class Font : Object

@@ -190,7 +190,7 @@ public class MetaJobsTests : IDisposable
         Program.Wait(0.5f);
         Press("btn_first_play", 1f);
         Press("btn_go", 10f);
-        Press("btn_newskin_play_first");
+        Press("btn_newskin_play_first", 2f); // the camera follows the run
         var skin = GameSession.Instance.MainSkinPrefab;
         GameController.Instance.AddCoin(1); // two crystals picked up, as Crystal does
         GameController.Instance.AddCoin(2);
@@ -200,6 +200,14 @@ public class MetaJobsTests : IDisposable
         Assert.Equal("01", Label("lbl_unlockedCount").text);
         Assert.Contains(skin.ID, PlayerPrefsX.GetIntArray("UnlockedSkins"));
         Assert.Contains(skin.ID + ":3", PlayerPrefsX.GetStringArray("SkinsCrystals"));
+        // the collection's skins stand before the camera that followed the run: a tap opens the skin's page
+        var unlocked = UIController.Instance.uiCollection.Container.GetComponentsInChildren<Player>().First(p => p.ID == skin.ID);
+        var at = Camera.main.WorldToScreenPoint(unlocked.transform.TransformPoint(unlocked.GetComponent<BoxCollider>().center));
+        Assert.True(at.z > 0f && at.x >= 0f && at.x <= Screen.width && at.y >= 0f && at.y <= Screen.height, at.ToString());
+        Program.Tap(at);
+        Program.Wait(0.5f);
+        Assert.Equal(skin.Label, Label("lbl_skinpage_title").text);
+        Press("btn_skinpage_back", 1f);
         Press("btn_collection_gacha");
         Assert.Equal(UIController.SCREEN_MACHINE, Program.Screen());
         Assert.Null(Engine.LastException);
