@@ -46,6 +46,7 @@ public static class BenchScene
         bench.Light1 = Lamp("Light1", new Vector3(-3f, 2f, 0f), LightRenderMode.ForcePixel);
         bench.Light2 = Lamp("Light2", new Vector3(3f, 2f, 0f), LightRenderMode.Auto);
         bench.LightDir = Lamp("LightDir", new Vector3(0f, 10f, 0f), LightRenderMode.Auto);
+        bench.LightDir.type = LightType.Directional;
         bench.LightDir.transform.rotation = Quaternion.Euler(50f, -30f, 0f);
 
         var canvas = new GameObject("Canvas", typeof(RectTransform));

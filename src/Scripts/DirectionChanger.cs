@@ -119,8 +119,8 @@ public class DirectionChanger : MonoBehaviour {
             if (_tmpDirChangeDistance > 0)
             {
                 directionChangeDistance = _tmpDirChangeDistance;
-                CanSpawnSecondSide = true;
             }
+            CanSpawnSecondSide = true;
         }
 	}
 

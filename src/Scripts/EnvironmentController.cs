@@ -113,6 +113,10 @@ public class EnvironmentController : MonoBehaviour
     public void HideGameEnv()
     {
         gameEnvHidden = true;
+        if (skyEnabled)
+        {
+            Sky.SetActive(false);
+        }
         if (CurrentWeatherEffect)
         {
             CurrentWeatherEffect.gameObject.SetActive(false);

@@ -237,8 +237,8 @@ public class GameController : MonoBehaviour
             mainCamera.target = player.transform;
             player.Immmortal = skinsController.Immortal;
             player.SwipeLen = skinsController.SwipeLength;
-            mainPlayerInstance = player;
         }
+        mainPlayerInstance = player;
         objFader.target = player.transform;
         objFader.enabled = false;
 
@@ -873,6 +873,10 @@ public class GameController : MonoBehaviour
             envController.ShowGameEnv();
             Title.gameObject.SetActive(true);
             Spawn.BackgroundsContainer.gameObject.SetActive(true);
+            foreach(var clone in playerClones)
+            {
+                clone.gameObject.SetActive(true);
+            }
         }
     }
 

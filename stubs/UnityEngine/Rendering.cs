@@ -8,6 +8,7 @@ namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
     public enum LightRenderMode { Auto = 0, ForcePixel = 1, ForceVertex = 2 }
+    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
 
     public class Renderer : Component
     {
@@ -256,6 +257,7 @@ namespace UnityEngine
         public float intensity { get { return m_Intensity; } set { m_Intensity = Math.Max(0f, value); } }
         public float range { get; set; } = 10f;
         public LightRenderMode renderMode { get; set; }
+        public LightType type { get; set; } = LightType.Point;
         public int cullingMask { get; set; } = -1;
     }
 

@@ -58,6 +58,39 @@ public class GameplayRulesTests
     }
 
     [Fact]
+    public void AnEndlessRoadFromTheFirstStartHasSecondSides()
+    {
+        var gc = Road.Boot(1, skin: 5); // Dragon runs endless: no level before this road
+        Assert.Null(gc.player.level);
+        gc.Spawn.RowsAhead = 400;
+        gc.RestartGame();
+
+        var rows = gc.Spawn.Container.GetComponentsInChildren<PlatformsRow>();
+        Assert.Contains(rows, r => (r.LeftRow && r.LeftRow.ID == r.ID) || (r.RightRow && r.RightRow.ID == r.ID));
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void ABlockKeepsItsRowsWhenAWidthComesBackAndABounceLandsInsideIt()
+    {
+        Fresh.Engine(loadScene: false);
+        var config = new GameObject("Config").AddComponent<BlockConfig>();
+        config.IsUsingSingleWidth = false;
+        config.Init();
+        foreach (var width in config.platforms) width.lst.ResizeAlloc(3);
+        config.SetDisabled(true, 2);
+        config.SetDisabled(false, 2);
+        Assert.Equal(3, config.GetHeight(2));
+
+        // the bounce over moving barriers one free row apart
+        var block = new GameObject("Moving").AddComponent<MovingBarrierBlock>();
+        block.MinBarrierCount = 2;
+        block.bounceProbability = 1f;
+        block.Generate(4, 1);
+        Assert.Contains(BounceBlock.BOUNCE_LANDING_CODE, block[block.Height - 1]);
+    }
+
+    [Fact]
     public void ASwipeMovesOneLaneAndStopsAtTheRoadsEdges()
     {
         var gc = Road.Boot(1);
@@ -109,6 +142,28 @@ public class GameplayRulesTests
         Assert.Equal(19, gc.player.currentRow.ID);
         Assert.Equal(1f, gc.Progress);
         Assert.True(PlayerPrefsX.GetBool("IsTutorialCompleted", false));
+        Assert.Null(Engine.LastException);
+    }
+
+    [Fact]
+    public void ASkinWithoutAnimatorOrLavaEffectHidesBehindAScreenAndCrossesLava()
+    {
+        var gc = Road.Boot(1);
+        var comet = Resources.Load<Player>("Skins/Comet");
+        Object.DestroyImmediate(comet.GetComponent<Animator>());
+        Object.DestroyImmediate(comet.transform.Find("LavaEffect").gameObject);
+        gc.ChangeSkin(comet);
+        Assert.True(Program.Press("btn_settings"));
+        Engine.Run(0.5f);
+        Assert.False(gc.player.Visual.gameObject.activeInHierarchy);
+        Assert.True(Program.Press("btn_settings_back"));
+        Engine.Run(0.5f);
+        Assert.True(gc.player.Visual.gameObject.activeInHierarchy);
+        Assert.Null(Engine.LastException);
+
+        Road.Play(0, GameplayPrefabs.Block("Lava", "llll"));
+        Assert.True(Road.RunUntil(() => gc.player.currentRow.ID >= 16 || gc.IsGameOvered, 10f)); // the block comes after the level's first free rows
+        Assert.False(gc.player.IsDead);
         Assert.Null(Engine.LastException);
     }
 

@@ -32,10 +32,10 @@ public class GameplayRunTests
 // Starts runs for the gameplay tests: the host's scene with Cube (its level Level1) as the main skin.
 public static class Road
 {
-    public static GameController Boot(int seed)
+    public static GameController Boot(int seed, int skin = Skins.ScenePlayerID)
     {
         Fresh.Engine(loadScene: false);
-        PlayerPrefs.SetInt("LastMainSkinID", Skins.ScenePlayerID);
+        PlayerPrefs.SetInt("LastMainSkinID", skin);
         PlayerPrefs.SetString("SkinExpireTime", DateTime.UtcNow.AddMinutes(30).ToString());
         PlayerPrefs.Save();
         Randomizer.seed = seed; // the first rows are built at the start

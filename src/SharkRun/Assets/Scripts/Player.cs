@@ -310,7 +310,7 @@ public class Player : MonoBehaviour
         }
 
         lasHitTimer += Time.fixedDeltaTime;
-        if (!isNotMoving && isAlive && lasHitTimer > 3)
+        if (!isNotMoving && isAlive && !Immmortal && lasHitTimer > 3)
         {
             Debug.LogError("off the level "+currentRow.ID);
             string evName = "OffTheLevel";
@@ -443,7 +443,7 @@ public class Player : MonoBehaviour
             return;
         }
 
-        if (CurrentEraseingValue > 0)
+        if (CurrentEraseingValue > 0 && LavaParticleSystem)
         {
             Vector3 localPos = transform.InverseTransformPoint(lastPlatform.transform.position);
             Vector3 eraseingFX_Pos = LavaParticleSystem.transform.localPosition;
@@ -511,7 +511,7 @@ public class Player : MonoBehaviour
 
         if (index != -777)
         {
-            lastSwipe = index;
+            lastSwipe = index - currentCol;
 
             if (UIController.Instance.IsTutorialShown)
             {
@@ -575,7 +575,7 @@ public class Player : MonoBehaviour
 
             if (playerLightSelfIllum)
             {
-                playerLightSelfIllum.enabled = playerLightSelfIllum.enabled;
+                playerLightSelfIllum.enabled = playerLight.enabled;
             }
 
             ApplyVisualQualitySettings();
@@ -1689,7 +1689,8 @@ public class Player : MonoBehaviour
 
         boxCollider.enabled = false;
 
-        anim.enabled = false;
+        if (anim != null)
+            anim.enabled = false;
 
         this.enabled = false;
     }
@@ -1714,7 +1715,8 @@ public class Player : MonoBehaviour
 
         boxCollider.enabled = true;
 
-        anim.enabled = true;
+        if (anim != null)
+            anim.enabled = true;
         this.enabled = true;
     }
 

@@ -72,7 +72,7 @@ public class BlockConfig : MonoBehaviour
             {
                 for (int i = 0; i < platforms.Length; i++)
                 {
-                    if (platforms[i].isDisabled == false)
+                    if (platforms[i].isDisabled == false && i != width)
                         newColCount = platforms[i].lst.Count;
                 }
             }

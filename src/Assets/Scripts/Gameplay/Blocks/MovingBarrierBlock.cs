@@ -36,7 +36,7 @@ public class MovingBarrierBlock : Block {
             generatedData[freeGap - 1][p] = BounceBlock.BOUNCE_ENTRANCE_VISUAL_CODE;
             generatedData[freeGap][p] = BounceBlock.BOUNCE_ENTRANCE_CODE;
 
-            generatedData[y + 2][p] = BounceBlock.BOUNCE_LANDING_CODE;
+            generatedData[Mathf.Min(y + 2, height - 1)][p] = BounceBlock.BOUNCE_LANDING_CODE;
         }
     }
 }

@@ -587,7 +587,7 @@ public class Generator : MonoBehaviour
         {
             if (rowsSinceLastBarrier[i] > directionChangeDistance / 4)
             {
-                startColIndex = i - 1;
+                startColIndex = i == 0 ? ColsInARow - 1 : i - 1;
                 break;
             }
         }
