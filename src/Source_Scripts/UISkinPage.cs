@@ -39,12 +39,13 @@ public class UISkinPage : UnityEngine.MonoBehaviour
 
     public void Init(Player _skinPrefab, bool _doUnload = true)
     {
-        initialized = true;
         skinPrefab = _skinPrefab;
         MakeInactive();
         GameController.Instance.skinsController.LoadPlayerPrefabsFromFolder();
         GameController.Instance.HideAllGameobjects();
-        prevCameraColor = UnityEngine.Camera.main.backgroundColor;
+        if (!initialized)
+            prevCameraColor = UnityEngine.Camera.main.backgroundColor;
+        initialized = true;
         UnityEngine.Camera.main.backgroundColor = cameraBgColor;
 
         if (curSkinView && curSkinView.ID != skinPrefab.ID)

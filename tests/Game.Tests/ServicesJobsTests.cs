@@ -222,6 +222,10 @@ public class ServicesJobsTests
         Press("btn_popupshare_share");
         Assert.Equal("Share\nMy collection! #UpTheWall https://app.example/collection", File.ReadAllText(Directory.GetFiles(shared, "*.txt").Single()).Trim());
         Assert.Single(Directory.GetFiles(shared, "*.png"));
+        Press("btn_collection_share"); // Back closes the popup, not the app
+        Input.PressKey(KeyCode.Escape);
+        Program.Wait(0.5f);
+        Assert.False(Engine.QuitRequested || popup.gameObject.activeSelf);
 
         UIController.Instance.uiCollection.OnSkinClick(GameController.Instance.skinsController.FindSkinByID(3));
         Program.Wait(1f);

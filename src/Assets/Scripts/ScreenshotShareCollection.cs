@@ -31,6 +31,7 @@ public class ScreenshotShareCollection: ScreenshotShare {
 		}
 		GameController.Instance.LockedSkinMat = LockedSkinMat;
 		var pos = new Vector3 (0, SkinGap, 0);
+		int shown = 0;
 		for (int i = 0; i < l.Count; i++) {
 			if (l [i].IsHidden) {
 				continue;
@@ -38,7 +39,7 @@ public class ScreenshotShareCollection: ScreenshotShare {
 			if (skins [i]) {
 				Destroy (skins [i].gameObject);
 			}
-			if (i % ColsCount == 0) {
+			if (shown++ % ColsCount == 0) {
 				pos.x = -(ColsCount-1) / 2f*SkinGap;
 				pos.y+=-SkinGap;
 			}

@@ -237,6 +237,7 @@ public class UIMenuController : MonoBehaviour
         GameSession.Instance.OnSkinExpired -= InitGameOver;
         GameSession.Instance.OnMainSkinChanged -= InitGameOver;
 
+        AdsController.Instance.OnVideoRewardAvailabilityChanged -= OnVideoRewardAvailability;
         AdsController.Instance.OnVideoRewardAvailabilityChanged += OnVideoRewardAvailability;
     }
 
@@ -253,6 +254,7 @@ public class UIMenuController : MonoBehaviour
         GameSession.Instance.OnSkinExpired += InitGameOver;
         GameSession.Instance.OnMainSkinChanged += InitGameOver;
 
+        AdsController.Instance.OnVideoRewardAvailabilityChanged -= OnVideoRewardAvailability;
         AdsController.Instance.OnVideoRewardAvailabilityChanged += OnVideoRewardAvailability;
     }
 
@@ -662,7 +664,10 @@ public class UIMenuController : MonoBehaviour
         {
             GameSession.Instance.AddVideoTime();
 
-            InitGameOver();
+            if (isMainInited)
+                InitMain();
+            else
+                InitGameOver();
         }
     }
 

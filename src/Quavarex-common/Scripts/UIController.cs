@@ -977,6 +977,7 @@ public class UIController : MonoBehaviour
         if (noAnim)
         {
             callback = new StartTransitionCallback(this.transitionGameoverToMainNoAnim);
+            callback += this.setupGameoverToMainAfter;
         }
         else
         {
@@ -1196,7 +1197,9 @@ public class UIController : MonoBehaviour
     {
         InputField sw_len = GameObject.Find("ed_player_swipe_len").GetComponent<InputField>();
 
-        float.TryParse(sw_len.text, out gameController.player.SwipeLen);
+        float swipeLen;
+        if (float.TryParse(sw_len.text, out swipeLen))
+            gameController.player.SwipeLen = swipeLen;
     }
 
     /// <summary>

@@ -328,7 +328,7 @@ public class AdsController : MonoBehaviour
 		bool aviable = Supersonic.Agent.isRewardedVideoAvailable();
 		if(!aviable && HasInternetConnection && Time.realtimeSinceStartup > nextEventSendTime)
 		{
-			nextEventSendTime += 30f;
+			nextEventSendTime = Time.realtimeSinceStartup + 30f;
 			AnalyticsController.LogEvent(AnalyticsEvents.NO_VIDEO_CACHED);
 		}
 		return aviable && HasInternetConnection;

@@ -128,7 +128,7 @@ public class UICollection : MonoBehaviour
         {
 			if(btn_back.isActiveAndEnabled && btn_back.interactable && !popupShare.isActiveAndEnabled)
 				OnBackClick();
-            else
+            else if (!btn_back.isActiveAndEnabled && !popupShare.isActiveAndEnabled)
 			{
 				Application.Quit();
 				return;
@@ -823,11 +823,11 @@ public class UICollection : MonoBehaviour
 	{
 		if (SkinsManager.LastUnlockedPageIndex < 1) return;
 		isPageUnlocking = true;
-		swipeCtrl.currentValue = SkinsManager.LastUnlockedPageIndex;
 		if (swipeCtrl.currentValue == SkinsManager.LastUnlockedPageIndex)
 		{
 			RunUnlockAnim();
 		}
+		swipeCtrl.currentValue = SkinsManager.LastUnlockedPageIndex;
 		SkinsManager.LastUnlockedPageIndex = -1;
 	}
 

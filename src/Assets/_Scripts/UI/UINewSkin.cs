@@ -36,6 +36,7 @@ public class UINewSkin : MonoBehaviour
 			btns_play_group.gameObject.SetActive(false);
 			btns_play_group_first.gameObject.SetActive(true);
 		}
+        AdsController.Instance.OnVideoRewardAvailabilityChanged -= OnVideoRewardAvailability;
         AdsController.Instance.OnVideoRewardAvailabilityChanged += OnVideoRewardAvailability;
         OnVideoRewardAvailability(AdsController.Instance.IsRewardedVideoAviable());
         UIController.Instance.StartCoroutine(Timer.Start(0.25f, false, GameController.Instance.InitNotSoImportantStuff));

@@ -8,6 +8,6 @@ public class UIPlatformSkinnedImage : MonoBehaviour
 	
 	private void Start()
 	{
-		GetComponent<Image>().sprite = AndroidSprite;
+		GetComponent<Image>().sprite = Application.platform == RuntimePlatform.IPhonePlayer ? IosSprite : AndroidSprite;
 	}
 }

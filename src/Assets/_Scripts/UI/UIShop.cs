@@ -113,6 +113,8 @@ public class UIShop : MonoBehaviour
 		
 		AdsController.Instance.OnInterstitialAdsDisabledChanged -= OnAdsDisabled;
         AdsController.Instance.OnVideoRewardSuccess -= RewardedVideoSuccess;
+        AdsController.Instance.OnVideoRewardAvailabilityChanged -= videoRewardAvaibilityChanged;
+        BonusesController.OnBonusesQuantityChanged -= updateQtys;
     }
 
 

@@ -58,6 +58,9 @@ public class GamecenterController : MonoBehaviour {
 	
 	void InitAndroid() {
 
+		GooglePlayManager.ActionAchievementUpdated -= OnAchievementUpdated;
+		GooglePlayManager.ActionScoreSubmited -= OnScoreSubmited;
+		GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
 		GooglePlayManager.ActionAchievementUpdated += OnAchievementUpdated;
 		GooglePlayManager.ActionScoreSubmited += OnScoreSubmited;
 		GooglePlayConnection.ActionConnectionResultReceived += ActionConnectionResultReceived;
@@ -181,7 +184,7 @@ public class GamecenterController : MonoBehaviour {
 
 			if(lb != null) {
 
-				var score = lb.GetCurrentPlayerScore(GPBoardTimeSpan.TIME_SPAN_DAILY, GPCollectionType.GLOBAL);
+				var score = lb.GetCurrentPlayerScore(GPBoardTimeSpan.TIME_SPAN_ALL_TIME, GPCollectionType.GLOBAL);
 
 				if(score != null) {
 					if(GameController.Instance.TotalRowsPassedCount < score.LongScore) {
