@@ -415,7 +415,7 @@ public class GameSession : MonoBehaviour {
 
 				var addresses = Dns.GetHostEntry("pool.ntp.org").AddressList;  
 				var ipEndPoint = new IPEndPoint(addresses[0], 123);        
-				var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp); 
+				using var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp); 
 
 				socket.Connect(ipEndPoint);
 				socket.ReceiveTimeout = 1000;

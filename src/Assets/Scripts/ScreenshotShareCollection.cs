@@ -47,7 +47,6 @@ public class ScreenshotShareCollection: ScreenshotShare {
 			skins [i].transform.localPosition = pos;
 			pos.x += SkinGap;
 		}
-		Debug.Break ();
 	}
 
 	public override void Unload(){

@@ -135,7 +135,7 @@ public class SkinsManager : MonoBehaviour
             int dublicateIndex = ids.IndexOf(loadedStripped.ID);
             if (dublicateIndex >= 0)
             {
-                Debug.LogError("Player prefab ID dublicate found: " + loadedStripped.ID + " " + loadedStripped.name + " and " + playerPrefabs[dublicateIndex].name, loadedStripped.gameObject);
+                Debug.LogError("Player prefab ID dublicate found: " + loadedStripped.ID + " " + loadedStripped.name + " and " + playerPrefabs.Concat(hiddenSkins).First(p => p.ID == loadedStripped.ID && p != loadedStripped).name, loadedStripped.gameObject);
             }
             else
             {

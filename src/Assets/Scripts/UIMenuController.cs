@@ -29,6 +29,7 @@ public class UIMenuController : MonoBehaviour
     public Color buttonAddTimeGreyColor = new Color(0.4f, 0.4f, 0.4f, 1f);
 
     public Text lbl_gameover_hint;
+    string gameoverHintFormat;
     public Text lbl_timesup;
 
     public Transform btns_replay_group;
@@ -502,7 +503,8 @@ public class UIMenuController : MonoBehaviour
             }
 
             lbl_gameover_hint.gameObject.SetActive(false);
-            lbl_gameover_hint.text = string.Format(lbl_gameover_hint.text, GameSession.Instance.MainSkinPrefab.Label);
+            gameoverHintFormat = gameoverHintFormat ?? lbl_gameover_hint.text;
+            lbl_gameover_hint.text = string.Format(gameoverHintFormat, GameSession.Instance.MainSkinPrefab.Label);
 
             if (GameSession.IsTimeLeft)
             {
@@ -733,7 +735,7 @@ public class UIMenuController : MonoBehaviour
 
         int res = -1;
 
-        int.TryParse(dev_panel.transform.Find("ed_daily_delay").GetComponent<InputField>().text, out res);
+        if (!int.TryParse(dev_panel.transform.Find("ed_daily_delay").GetComponent<InputField>().text, out res)) res = -1;
         if (res >= 0)
         {
             DailyMissionController.DaliyCalldown = res;
@@ -741,7 +743,7 @@ public class UIMenuController : MonoBehaviour
 
 		float res2 = -1;
 
-		float.TryParse(dev_panel.transform.Find("ed_ads_delay").GetComponent<InputField>().text, out res2);
+		if (!float.TryParse(dev_panel.transform.Find("ed_ads_delay").GetComponent<InputField>().text, out res2)) res2 = -1;
 		if (res2 >= 0)
 		{
 			AdsController.Instance.IntersticialDelay = res2;
@@ -750,7 +752,7 @@ public class UIMenuController : MonoBehaviour
 		res = -1;
 
         float f_swipelen = -1f;
-        float.TryParse(dev_panel.transform.Find("ed_swipelen").GetComponent<InputField>().text, out f_swipelen);
+        if (!float.TryParse(dev_panel.transform.Find("ed_swipelen").GetComponent<InputField>().text, out f_swipelen)) f_swipelen = -1f;
         if (f_swipelen >= 0f)
         {
             GameController.Instance.skinsController.SwipeLength = f_swipelen;
@@ -762,7 +764,7 @@ public class UIMenuController : MonoBehaviour
         }
 
         res = -1;
-        int.TryParse(dev_panel.transform.Find("ed_maxtime").GetComponent<InputField>().text, out res);
+        if (!int.TryParse(dev_panel.transform.Find("ed_maxtime").GetComponent<InputField>().text, out res)) res = -1;
         if (res >= 0)
         {
             GameSession.Instance.SkinAviableSeconds = res;
@@ -801,14 +803,14 @@ public class UIMenuController : MonoBehaviour
         AdsController.Instance.DisableInterstitials = dev_panel.transform.Find("cb_disableads").GetComponent<Toggle>().isOn;
 
         float fd = -1f;
-        float.TryParse(dev_panel.transform.Find("ed_shieldDuration").GetComponent<InputField>().text, out fd);
+        if (!float.TryParse(dev_panel.transform.Find("ed_shieldDuration").GetComponent<InputField>().text, out fd)) fd = -1f;
         if (fd >= 0f)
         {
             BonusesController.Instance.ShieldDuration = fd;
         }
 
         float fx = -1f;
-        float.TryParse(dev_panel.transform.Find("ed_snail").GetComponent<InputField>().text, out fx);
+        if (!float.TryParse(dev_panel.transform.Find("ed_snail").GetComponent<InputField>().text, out fx)) fx = -1f;
         if (fx >= 0f)
         {
             BonusesController.Instance.SnailTimescale = fx;
@@ -824,14 +826,14 @@ public class UIMenuController : MonoBehaviour
         }
 
         int qty = -1;
-        int.TryParse(dev_panel.transform.Find("ed_snail_qty").GetComponent<InputField>().text, out qty);
+        if (!int.TryParse(dev_panel.transform.Find("ed_snail_qty").GetComponent<InputField>().text, out qty)) qty = -1;
         if (qty >= 0)
         {
             BonusesController.Instance.Snails = qty;
         }
 
         qty = -1;
-        int.TryParse(dev_panel.transform.Find("ed_shields_qty").GetComponent<InputField>().text, out qty);
+        if (!int.TryParse(dev_panel.transform.Find("ed_shields_qty").GetComponent<InputField>().text, out qty)) qty = -1;
         if (qty >= 0)
         {
             BonusesController.Instance.Shields = qty;

@@ -1061,12 +1061,6 @@ public class UIController : MonoBehaviour
         {
             this.transitionsQueue.Enqueue(callback);
         }
-
-        // Log click on btn 'Shop' to analystics
-        AnalyticsController.LogEvent("Btn shop", new Dictionary<string, string>()
-        {
-            {AnalyticsParams.SCREEN, UIController.Instance.Screen},
-        });
     }
 
     /// <summary>

@@ -77,7 +77,9 @@ public class AssetsBundleLoader : MonoBehaviour
             playersLoadedCallback();
         }
 
-        ab = AssetBundle.CreateFromFile("/Users/dev/Unity/Equalizer 5.2/AssetBundles/iOS/update1-bundle");
+        var abError = string.Empty;
+        var loadedBundle = AssetBundleManager.GetLoadedAssetBundle(bundleName, out abError);
+        ab = loadedBundle != null ? loadedBundle.m_AssetBundle : null;
     
     }
 

@@ -209,7 +209,7 @@ public class UICollection : MonoBehaviour
 			animator.Play("UICollectionShacker", 0, 0f);
 
 			SfxController.Instance.ChangeMusicTrack(false, true);
-			animator.enabled = false;
+			StartCoroutine(Timer.Start(0.5f, false, () => { animator.enabled = false; }));
 
 			if (Everyplay.IsRecording())
 			{

@@ -172,10 +172,5 @@ public class UISettingsController : MonoBehaviour
 	public void OnShopClick()
 	{
 		UIController.Instance.SettingsToShop();
-
-        var log = "Btn shop";
-        var dict = new Dictionary<string, string>();
-        dict.Add(AnalyticsParams.SCREEN, "SETTINGS");
-        AnalyticsController.LogEvent(log, dict, false);
 	}
 }
