@@ -352,7 +352,7 @@ namespace UnityEngine
         }
 
         // Unity's serializer never leaves an array, list, string or serializable class null; the host sets only the references
-        // the jobs need, and an empty one gets a blank object of the field's type (a game component the scene has one of: that one).
+        // the game needs, and an empty one gets a blank object of the field's type (a game component the scene has one of: that one).
         static void FillFields(Component c, int depth)
         {
             if (c == null || c.destroyed || Engineside(c.GetType())) return;

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The start (issue 5): the host's scene boots to the first screen, or to the main menu once a main skin is saved.
+// The start: the host's scene boots to the first screen, or to the main menu once a main skin is saved.
 [Collection("Engine")]
 public class BootTests
 {

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// A run (issue "Play a run"): the host's scene with its Spawner, Generator and DirectionChanger builds the road ahead,
+// A run: the host's scene with its Spawner, Generator and DirectionChanger builds the road ahead,
 // the player runs it, the score rises every five rows, and a crash ends on GAME_OVER.
 [Collection("Engine")]
 public class GameplayRunTests

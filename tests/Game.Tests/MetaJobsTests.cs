@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The meta screens (issue "The meta game") played through the host's commands.
+// The meta screens played through the host's commands.
 [Collection("Engine")]
 public class MetaJobsTests : IDisposable
 {

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The services (issue "Services through their stand-ins"): each job through the game's controllers and the SDK stand-ins.
+// The services, each through the game's controllers and the SDK stand-ins.
 [Collection("Engine")]
 public class ServicesJobsTests
 {
