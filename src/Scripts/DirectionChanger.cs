@@ -145,13 +145,11 @@ public class DirectionChanger : MonoBehaviour {
 		triggerRotation = DirRotationEuler;
         if (noIncline)
         {
-            var quat = Quaternion.Lerp(DirRotation, _DirRotation, 0.5f);
-            triggerRotation = quat.eulerAngles;
+            triggerRotation = Quaternion.Lerp(DirRotation, _DirRotation, 0.5f).eulerAngles;
         }
         else
         {
-            var quat = DirRotation;
-            PlayerTrigger trigger = ObjectsPool.Spawn(triggerPrefab, pos, quat).GetComponent<PlayerTrigger>();
+            PlayerTrigger trigger = ObjectsPool.Spawn(triggerPrefab, pos, DirRotation).GetComponent<PlayerTrigger>();
             trigger.transform.localScale = new Vector3(0.6f, 1, spawner.ColsInARow * 1.7f);
             trigger.Direction = _Direction;
             trigger.Rotation = Quaternion.Euler(rot);
@@ -313,7 +311,6 @@ public class DirectionChanger : MonoBehaviour {
 		Vector3 upLeftTriggerOffset = new Vector3(-pw + 0.12f, ph * 2 + 0.2f, 0);
 
 		Vector3 trigRot = Vector3.zero;
-        Vector3 tmpOffset = Vector3.zero;
         cameraTriggerOffset = Vector3.zero;
         
         Quaternion q;
@@ -700,9 +697,7 @@ public class DirectionChanger : MonoBehaviour {
 		triggerOffset = q * triggerOffset;
 		_DirRotationEuler = trigRot;
 		_DirRotation = Quaternion.Euler(trigRot);
-		tmpOffset = GetCameraOffset();
-		tmpOffset = (tmpOffset.normalized * Randomizer.Range(MinCamDist, MaxCamDist));
-		_CameraOffset = tmpOffset;
+		_CameraOffset = GetCameraOffset().normalized * Randomizer.Range(MinCamDist, MaxCamDist);
 	}
 
     public Directions CurrentDirection;

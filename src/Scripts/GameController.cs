@@ -128,7 +128,7 @@ public class GameController : MonoBehaviour
             {
                 return 1f;
             }
-            return Mathf.Clamp01((float)playerRowsPassedCount / (float)player.level.Length);
+            return Mathf.Clamp01((float)playerRowsPassedCount / player.level.Length);
         }
     }
 
@@ -278,9 +278,7 @@ public class GameController : MonoBehaviour
         }
         else
         {
-            var isDefaultLowDetailTemp = false;
-            isDefaultLowDetailTemp = true;
-            LowGraphicsQuality = isDefaultLowDetailTemp;
+            LowGraphicsQuality = true;
         }
     }
     // Use this for initialization
@@ -723,7 +721,7 @@ public class GameController : MonoBehaviour
                 Destroy(player.gameObject);
 
                 var skinPrefabForGame = skinsController.GetPrefabForGame(skinPrefab);
-                player = (Player)Instantiate(skinPrefabForGame, playerPos, Quaternion.identity);
+                player = Instantiate(skinPrefabForGame, playerPos, Quaternion.identity);
                 if (overrideLevelPath != string.Empty)
                 {
                     player.LevelPath = overrideLevelPath;

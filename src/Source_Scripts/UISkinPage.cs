@@ -148,7 +148,7 @@ public class UISkinPage : UnityEngine.MonoBehaviour
         }
         else
         {
-            GameController.Instance.ChangeSkin(GameSession.Instance.MainSkinPrefab, (Level)null, true, string.Empty);
+            GameController.Instance.ChangeSkin(GameSession.Instance.MainSkinPrefab, null, true, string.Empty);
         }
         UIController.Instance.Screen = "MAIN";
         UIController.Instance.uiMenu.gameObject.SetActive(true);

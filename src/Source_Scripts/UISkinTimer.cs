@@ -94,7 +94,7 @@ public class UISkinTimer : UnityEngine.MonoBehaviour
     {
         if (!gameObject.activeInHierarchy)
             return;
-        SfxController.PlaySound(addTimeSound, (UnityEngine.AudioSource)null, true, false);
+        SfxController.PlaySound(addTimeSound, null, true, false);
         anim.Play("UITimerScale", 0, 0f);
     }
 

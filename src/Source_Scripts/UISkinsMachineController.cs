@@ -120,7 +120,7 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
                         isStopping = false;
                         isRotating = false;
                         Claw.GrabSkin(choosenSkin.transform);
-                        SfxController.PlaySound(sfx_grab, (UnityEngine.AudioSource)null, true, false);
+                        SfxController.PlaySound(sfx_grab, null, true, false);
                         handled = true;
                     }
                 }
@@ -255,7 +255,7 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
         isStopping = false;
         isRotating = true;
         _tmpSpeed = Speed;
-        SfxController.PlaySound(sfx_loop, (UnityEngine.AudioSource)null, true, true);
+        SfxController.PlaySound(sfx_loop, null, true, true);
         ForceSkinID = -1;
         skinRandom = GetComponent<SkinRandomizer>();
         skinRandom.Init(randomizerSkins);
@@ -323,7 +323,7 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
         if (isStopping)
             return;
         isStopping = true;
-        SfxController.PlaySound(sfx_loopEnd, (UnityEngine.AudioSource)null, true, false);
+        SfxController.PlaySound(sfx_loopEnd, null, true, false);
         btn_go.interactable = false;
         btn_go_inner.anchoredPosition = new UnityEngine.Vector2(0f, 27f);
         btn_go_anim.gameObject.SetActive(false);
@@ -366,7 +366,7 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
     {
         if (uiController.prevScreen == "INITIAL")
             return;
-        SfxController.PlaySound(sfx_loopEnd, (UnityEngine.AudioSource)null, true, false);
+        SfxController.PlaySound(sfx_loopEnd, null, true, false);
         Unload(false);
         gameObject.SetActive(false);
         uiController.uiMenu.gameObject.SetActive(true);

@@ -380,7 +380,7 @@ namespace UnityEngine
                 var child = type == typeof(RectTransform) ? new GameObject(f.Name, typeof(RectTransform)) : new GameObject(f.Name);
                 child.transform.SetParent(owner.transform, false);
                 if (type == typeof(GameObject)) return child;
-                return typeof(Transform).IsAssignableFrom(type) ? (Object)child.transform : child.AddComponent(type);
+                return typeof(Transform).IsAssignableFrom(type) ? child.transform : child.AddComponent(type);
             }
             if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
             var obj = (Object)Activator.CreateInstance(type, true);

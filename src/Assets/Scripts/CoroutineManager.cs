@@ -18,8 +18,7 @@ public class CoroutineManager : MonoBehaviour
 
     public static Coroutine Create(IEnumerator routine)
     {
-        var c =_instance.StartCoroutine(routine);
-        return c;
+        return _instance.StartCoroutine(routine);
     }
 
     public static void StopAll()

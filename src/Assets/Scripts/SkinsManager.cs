@@ -86,8 +86,7 @@ public class SkinsManager : MonoBehaviour
         if (playerPrefabs != null && playerPrefabs.Count > 0) {
             return;
         }
-		var _playerPrefabs = Resources.LoadAll<Player>("Skins");
-        proccessPlayerPrefabs(_playerPrefabs);
+        proccessPlayerPrefabs(Resources.LoadAll<Player>("Skins"));
         finishPlayerLoading();
 	}
 
@@ -197,7 +196,7 @@ public class SkinsManager : MonoBehaviour
     void unlockAllPages()
     {
         UnlockedPages.Clear();
-        int pages = Mathf.CeilToInt((float)playerPrefabs.Count / (float)SkinsPerPage);
+        int pages = Mathf.CeilToInt((float)playerPrefabs.Count / SkinsPerPage);
         for (int i = 0; i < pages; i++)
         {
             UnlockedPages.Add(i);
@@ -235,7 +234,7 @@ public class SkinsManager : MonoBehaviour
         // unlocking pages of skins by PageUnlockCrystalsCount
 
         System.Array.Sort(PageUnlockCrystalsCount);
-        int actualPagesCount = Mathf.CeilToInt((float)playerPrefabs.Count / (float)SkinsPerPage);
+        int actualPagesCount = Mathf.CeilToInt((float)playerPrefabs.Count / SkinsPerPage);
         if (actualPagesCount > PageUnlockCrystalsCount.Length)
         {
             Debug.LogError("actual pages count " + actualPagesCount + " != PageUnlockCrystalsCount " + PageUnlockCrystalsCount.Length);

@@ -937,12 +937,12 @@ public class UIMenuController : MonoBehaviour
     {
         wasTimerActive = uiTimer.gameObject.activeInHierarchy;
         uiTimer.gameObject.SetActive(false);
-        popup_specialOffer.Show(new Action(OnSkipSkinPopupClosed));
+        popup_specialOffer.Show(OnSkipSkinPopupClosed);
     }
 
     public void ShowSkipSkinsPopup()
     {
-        popup_skinSkip.Show(new Action(OnSkipSkinPopupClosed));
+        popup_skinSkip.Show(OnSkipSkinPopupClosed);
     }
 
     public void OnGachaClick()
@@ -962,9 +962,9 @@ public class UIMenuController : MonoBehaviour
             #endregion
             uiTimer.gameObject.SetActive(false);
             if(GameController.Instance.skinsController.AvaibleLockedSkinsCount > 1)
-                popup_skinSkip.Show(new Action(OnSkipSkinPopupClosed));
+                popup_skinSkip.Show(OnSkipSkinPopupClosed);
             else
-                UIController.Instance.ShowNoSkinsForPickPopup(new Action(OnSkipSkinPopupClosed));
+                UIController.Instance.ShowNoSkinsForPickPopup(OnSkipSkinPopupClosed);
             return;            
         }
         else if(GameSession.IsPlayingMainSkin || (GameSession.Instance.NeedsPickUpNewMainSkin && GameController.Instance.skinsController.LockedSkinsCount > 0)) 
@@ -972,7 +972,7 @@ public class UIMenuController : MonoBehaviour
             if(GameController.Instance.skinsController.AvaibleLockedSkinsCount > 1)
                 UIController.Instance.OnSkinsMachineClick();
             else
-                UIController.Instance.ShowNoSkinsForPickPopup(new Action(OnSkipSkinPopupClosed));
+                UIController.Instance.ShowNoSkinsForPickPopup(OnSkipSkinPopupClosed);
             return;
         }
         else

@@ -69,8 +69,7 @@ public class RateTool : MonoBehaviour {
 	public static void RateAppDirect() {
 
 		
-		string appUrl = string.Empty;
-		appUrl = RateTool.Instance.AndtoidRateUrl;
+		string appUrl = RateTool.Instance.AndtoidRateUrl;
 
 		Debug.Log("****** REDIRECTING TO RATE URL: " + appUrl);
 

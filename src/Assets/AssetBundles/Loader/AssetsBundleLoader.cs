@@ -161,8 +161,7 @@ public class AssetsBundleLoader : MonoBehaviour
                 return null;
             }
 
-            var _tmp = ass.m_AssetBundle.LoadAsset(fileName);
-            return _tmp;
+            return ass.m_AssetBundle.LoadAsset(fileName);
         }
     }
 

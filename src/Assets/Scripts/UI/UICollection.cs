@@ -85,8 +85,7 @@ public class UICollection : MonoBehaviour
 		swipeSmoothFactor = 1.0f / swipeCtrl.maxValue;
 		for (int i = 0; i < pages.Length; i++)
 		{
-			Vector3 pos = pages[i].transform.localPosition;
-			pos = Vector3.zero;
+			Vector3 pos = Vector3.zero;
 			pos.x = minXPos + i * (xDist * swipeSmoothFactor) - swipeCtrl.smoothValue * (swipeSmoothFactor * xDist);
 			pagination[i].transform.localScale = DefaultPaginationScale + Vector3.one * (1.0f - Mathf.Clamp(Mathf.Abs(i - swipeCtrl.smoothValue), 0.0f, 1.0f));
 			Color paginationColor = deafultPaginationColor;
@@ -407,7 +406,7 @@ public class UICollection : MonoBehaviour
 		// Pages:
 		PageFirstSkinPos.x = -(PageWidth-1)*(SkinInPageDistance) / 2f;
 		PageFirstSkinPos.y = ((PageHeight-1)* SkinInPageDistance) / 2f;
-		int pagesCount = Mathf.CeilToInt((float)(skins.Length) / (float)(PageWidth * PageHeight));
+		int pagesCount = Mathf.CeilToInt((float)(skins.Length) / (PageWidth * PageHeight));
 		pages = new GameObject[pagesCount];
 		Vector3 curOriginPos = Vector3.zero;
 		Vector3 pageDist = new Vector3(PageDistance, 0);
@@ -586,7 +585,7 @@ public class UICollection : MonoBehaviour
 
 		swipeCtrl.skipAutoSetup = true;
 		swipeCtrl.clickEdgeToSwitch = false;
-		swipeCtrl.SetMouseRect(new Rect(0, Screen.height * 0.15f, (float)Screen.width, (float)Screen.height * 1.0f));
+		swipeCtrl.SetMouseRect(new Rect(0, Screen.height * 0.15f, Screen.width, Screen.height * 1.0f));
 		swipeCtrl.maxValue = pages.Length - 1;
 		swipeCtrl.currentValue = statPos;
 		swipeCtrl.startValue = statPos;
@@ -637,9 +636,7 @@ public class UICollection : MonoBehaviour
 			float.TryParse(dev_set.Find("ed_max_speed").GetComponent<InputField>().text, out swipeCtrl.maxSpeed);
 			float.TryParse(dev_set.Find("ed_kLen").GetComponent<InputField>().text, out swipeCtrl.kLen);
 			float.TryParse(dev_set.Find("ed_kVel").GetComponent<InputField>().text, out swipeCtrl.kVel);
-			int tmp = -1;
-			int.TryParse(dev_set.Find("ed_lastMouseDataSize").GetComponent<InputField>().text, out tmp);
-			swipeCtrl.LastMouseDataSize = tmp;
+			int.TryParse(dev_set.Find("ed_lastMouseDataSize").GetComponent<InputField>().text, out swipeCtrl.LastMouseDataSize);
 		}
 	}
 

@@ -10,7 +10,7 @@ public class UIPopupShare : UIPopup
         Show(onClose);
 
         RectTransform imgRt = img_share_preview_raw.GetComponent<RectTransform>();
-        float scKoeff = ((float)sprShare.width / sprShare.height) / ((float)imgRt.sizeDelta.x / imgRt.sizeDelta.y);
+        float scKoeff = ((float)sprShare.width / sprShare.height) / (imgRt.sizeDelta.x / imgRt.sizeDelta.y);
 
         img_share_preview_raw.texture = sprShare;
         img_share_preview_raw.uvRect = new Rect(0, 0.2f, 1, scKoeff);

@@ -1441,8 +1441,7 @@ public class Player : MonoBehaviour
         int sgn = transform.rotation.eulerAngles.z == 90f && transform.rotation.eulerAngles.y == 90f
            ? -1
            : 1;
-        Vector3 floorDir = transform.rotation * new Vector3(0, -sgn, 0);
-        floorDirection = floorDir;
+        floorDirection = transform.rotation * new Vector3(0, -sgn, 0);
 
         PlatformsRow row = currentRow;
         for (int i = 0; i < 4; i++)

@@ -432,7 +432,7 @@ public class Generator : MonoBehaviour
                 {
                     lastRows[0][i] = curEmptyGap > 0 ? 0 : PLATFORM_BLOCK_INDEX;
 
-                    debugMessages[0][i] = currentBlockConfig.name.ToString();
+                    debugMessages[0][i] = currentBlockConfig.name;
                     sum[i]++;
                     sumRow++;
                     currentBarriersIndex[i] = -1;
