@@ -51,7 +51,7 @@ public class UIPanelCrystals : MonoBehaviour
 
         unlocksStatIndex = unlockedBefore;
 
-        for (int i = 0; i < 3; ++i)
+        for (int i = 0; i < SkinsManager.CrystalsCountPerLevel; ++i)
 		{
             UpdateSprite(i, i < unlockedBefore);
 

@@ -1558,7 +1558,7 @@ public class Player : MonoBehaviour
         uint pos = CollectedCrystalsPos;
         uint cnt = 0;
 
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < SkinsManager.CrystalsCountPerLevel; i++)
         {
             if (pos % 2 == 1)
                 cnt++;

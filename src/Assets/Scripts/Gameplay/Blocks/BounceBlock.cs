@@ -38,7 +38,7 @@ public class BounceBlock : Block {
                     } else if (i == len + 3) {
                         generatedData[i][j] = BOUNCE_LANDING_CODE;
                     } else {
-                        generatedData[i][j] = 100;
+                        generatedData[i][j] = EMPTY_CODE;
                     }
                 } else {
                     generatedData[i][j] = 0;

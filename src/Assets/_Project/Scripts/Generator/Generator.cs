@@ -699,7 +699,7 @@ public class Generator : MonoBehaviour
 
     private bool isPassable(int value)
     {
-        return value == 0 || value == 100;
+        return value == 0 || value == Block.EMPTY_CODE;
     }
 
     private bool checkDeadend(int rowIndex, int colIndex)

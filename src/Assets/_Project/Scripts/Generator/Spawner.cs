@@ -330,7 +330,7 @@ public class Spawner : MonoBehaviour
             Vector3 at = new Vector3(0f, PlayerHeight, ColZ(col, row.ColsCount));
             Crystal item = ObjectsPool.Spawn(CrystalPrefab.gameObject, row.transform.TransformPoint(at), row.transform.rotation).GetComponent<Crystal>();
             item.transform.SetParent(row.transform, true);
-            item.Position = crystalsSpawned < 3 ? 1u << crystalsSpawned : 0u;
+            item.Position = crystalsSpawned < SkinsManager.CrystalsCountPerLevel ? 1u << crystalsSpawned : 0u;
             crystalsSpawned++;
             row.Extras.Add(item.gameObject);
         }
