@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class DirectionChanger : MonoBehaviour {
-    public const int MaxDirCangeDist = 1000000;
+    public const int MaxDirChangeDist = 1000000;
 	public Spawner spawner;
 	public GameObject lampPrefab;
 	public GameObject triggerPrefab;
@@ -25,7 +25,7 @@ public class DirectionChanger : MonoBehaviour {
     [System.NonSerialized] public Quaternion SecondSideRotation;
     [System.NonSerialized] public Vector3 SecondSideOffset;
     [System.NonSerialized] public bool SecondSideLeft;
-    [System.NonSerialized] public bool IsNewDirAviable;
+    [System.NonSerialized] public bool IsNewDirAvailable;
 
     public bool IsNextDirDangerous { get { return _SideRowsAssignType != AssignSideRowsType.None; } }
     public bool IsNextDirIncline { get { return inclineTrigger; } }
@@ -48,7 +48,7 @@ public class DirectionChanger : MonoBehaviour {
     private Vector3 triggerRotation;
     private bool noTriggers;
     private bool inclineTrigger;
-    private bool diableCameraFollow;
+    private bool disableCameraFollow;
     private bool enableLamps;
     private bool isCurDirIncline;
     private bool _IsLeft;
@@ -58,12 +58,12 @@ public class DirectionChanger : MonoBehaviour {
     private bool _SecondSideLeft;
     private int[] lastRandomed;
     private GameObject curLampPrefab;
-    private int _tmpDirChangeDistance;
+    private int savedDirChangeDistance;
     private bool CanSpawnSecondSide;
 
 	public void Init()
 	{
-        IsNewDirAviable = false;
+        IsNewDirAvailable = false;
 		_SideRowsAssignType = SideRowsAssignType = AssignSideRowsType.None;
 		_SideRowsAssignCount = SideRowsAssignCount = 0;
 		_Direction = Direction = Vector3.right;
@@ -107,18 +107,18 @@ public class DirectionChanger : MonoBehaviour {
 		isCurDirIncline = false;
         if (GameController.Instance.Spawn.CurrentLevel)
         {
-            if (directionChangeDistance != MaxDirCangeDist)
+            if (directionChangeDistance != MaxDirChangeDist)
             {
-                _tmpDirChangeDistance = directionChangeDistance;
+                savedDirChangeDistance = directionChangeDistance;
             }
-            directionChangeDistance = MaxDirCangeDist;
+            directionChangeDistance = MaxDirChangeDist;
             CanSpawnSecondSide = false;
         }
         else
         {
-            if (_tmpDirChangeDistance > 0)
+            if (savedDirChangeDistance > 0)
             {
-                directionChangeDistance = _tmpDirChangeDistance;
+                directionChangeDistance = savedDirChangeDistance;
             }
             CanSpawnSecondSide = true;
         }
@@ -140,10 +140,10 @@ public class DirectionChanger : MonoBehaviour {
 		return i;
 	}
 
-	private void SpawnPlayerChangeDirectionTrigger(Vector3 pos, Vector3 rot, bool noIncline)
+	private void SpawnPlayerChangeDirectionTrigger(Vector3 pos, Vector3 rot, bool incline)
 	{
 		triggerRotation = DirRotationEuler;
-        if (noIncline)
+        if (incline)
         {
             triggerRotation = Quaternion.Lerp(DirRotation, _DirRotation, 0.5f).eulerAngles;
         }
@@ -160,13 +160,13 @@ public class DirectionChanger : MonoBehaviour {
 
 	public PlayerTrigger LastSpawnedPlayerTrigger;
 
-	private void SpawnCameraTrigger(Vector3 pos, Vector3 offset, bool diableFollow = true)
+	private void SpawnCameraTrigger(Vector3 pos, Vector3 offset, bool disableFollow = true)
 	{
 		CameraTrigger trigger = ObjectsPool.Spawn(cameraTriggerPrefab, pos, Quaternion.Euler(triggerRotation)).GetComponent<CameraTrigger>();
 		trigger.transform.localScale = new Vector3(0.3f, 1.3f, spawner.ColsInARow * 1.5f);
 
         trigger.offset = offset;
-		trigger.DisableFollow = diableFollow;
+		trigger.DisableFollow = disableFollow;
 	}
 	
 	private void SpawnLamp(Vector3 pos)
@@ -256,13 +256,13 @@ public class DirectionChanger : MonoBehaviour {
 
 		if(!noTriggers)
 		{
-			SpawnCameraTrigger(triggerPos + cameraTriggerOffset, CameraOffset, diableCameraFollow);
+			SpawnCameraTrigger(triggerPos + cameraTriggerOffset, CameraOffset, disableCameraFollow);
 		}
 		
 		SpawnLamp(pos + new Vector3(10, -11, 10));
 
 
-        IsNewDirAviable = false;
+        IsNewDirAvailable = false;
         HasSecondSide = _HasSecondSide;
         SecondSideRotation = _SecondSideRotation;
         SecondSideOffset = _SecondSideOffset;
@@ -274,12 +274,12 @@ public class DirectionChanger : MonoBehaviour {
 
     public void SetNewDirection(int ColsInARow, Directions forceDir = Directions.None)
     {
-        if (IsNewDirAviable && forceDir == Directions.None)
+        if (IsNewDirAvailable && forceDir == Directions.None)
         {
             return;
         }
 
-        IsNewDirAviable = true;
+        IsNewDirAvailable = true;
 
 		_SideRowsAssignType = AssignSideRowsType.None;
 		_SideRowsAssignCount = _SideRowsAssignLeft = 0;
@@ -317,7 +317,7 @@ public class DirectionChanger : MonoBehaviour {
 		
 		isCurDirIncline = inclineTrigger;
 		inclineTrigger = false;
-		diableCameraFollow = false;
+		disableCameraFollow = false;
 		noTriggers = false;
 		_IsLeft = false;
 
@@ -338,7 +338,7 @@ public class DirectionChanger : MonoBehaviour {
 					_Direction = Vector3.up;
 					trigRot = new Vector3(0, -90, 90);
 					inclineTrigger = true;
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					_IsLeft = true;
 					nextDirection = Directions.UpLeft;
 				}
@@ -347,7 +347,7 @@ public class DirectionChanger : MonoBehaviour {
 					_Direction = Vector3.back;
 					trigRot = new Vector3(-90, 90, 0);
 					posOffset = side; triggerOffset = upRightTriggerOffset;
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					nextDirection = Directions.RightVertical;
 				}
 				else if (i == 2 || forceDir == Directions.RightHorizontal)
@@ -389,7 +389,7 @@ public class DirectionChanger : MonoBehaviour {
 					trigRot = new Vector3(0, 0, 90);
 					posOffset = side; triggerOffset = upRightTriggerOffset;
 					cameraTriggerOffset = new Vector3(-4.8f, 0, 0);
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					nextDirection = Directions.UpForward;
 				}
 				else if (i == 1 || forceDir == Directions.LeftHorizontal)
@@ -398,7 +398,7 @@ public class DirectionChanger : MonoBehaviour {
 					trigRot = new Vector3(0, -90, 0);
 					cameraTriggerOffset = new Vector3(-4.8f, 0, 0);
 					inclineTrigger = true;
-					diableCameraFollow = true;
+					disableCameraFollow = true;
 					_IsLeft = true;
 					nextDirection = Directions.LeftHorizontal;
 				}
@@ -408,7 +408,7 @@ public class DirectionChanger : MonoBehaviour {
 					trigRot = new Vector3(0, 90, 0);
 					posOffset = posOffsetv;
 					inclineTrigger = true;
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					nextDirection = Directions.RightHorizontal;
 				}
 				else if (i == 3 || forceDir == Directions.ForwardVertical)
@@ -444,7 +444,7 @@ public class DirectionChanger : MonoBehaviour {
 					_Direction = Vector3.right;
 					trigRot = new Vector3(0, 0, 0);
 					inclineTrigger = true;
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					_IsLeft = true;
 					nextDirection = Directions.ForwardHorizontal;
 				}
@@ -479,7 +479,7 @@ public class DirectionChanger : MonoBehaviour {
 					trigRot = new Vector3(0, 0, 90);
 					cameraTriggerOffset = new Vector3(0, 0, 0.8f);
 					inclineTrigger = true;
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					_IsLeft = true;
 					nextDirection = Directions.UpForward;
 				}
@@ -488,7 +488,7 @@ public class DirectionChanger : MonoBehaviour {
 					_Direction = Vector3.right;
 					trigRot = new Vector3(-90, 0, 0);
 					posOffset = sidev; triggerOffset = upLeftTriggerOffset;
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					nextDirection = Directions.ForwardVertical;
 				}
 				else if (i == 2 || forceDir == Directions.RightHorizontal)
@@ -515,7 +515,7 @@ public class DirectionChanger : MonoBehaviour {
 					trigRot = new Vector3(0, -90, 90);
 					posOffset = side; triggerOffset = upRightTriggerOffset;
 					inclineTrigger = false;
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					nextDirection = Directions.UpLeft;
 				}
 				else if (i == 1 || forceDir == Directions.ForwardHorizontal)
@@ -524,7 +524,7 @@ public class DirectionChanger : MonoBehaviour {
 					trigRot = new Vector3(0, 0, 0);
 					posOffset = posOffsetv;
 					inclineTrigger = true;
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					nextDirection = Directions.ForwardHorizontal;
 				}
 				else if (i == 2  || forceDir == Directions.LeftVertical)
@@ -559,7 +559,7 @@ public class DirectionChanger : MonoBehaviour {
 					posOffset = posOffsetv;
 					cameraTriggerOffset = new Vector3(0, 0, -0.8f);
 					inclineTrigger = true;
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					nextDirection = Directions.UpForward;
 				}
 				else if (i == 1 || forceDir == Directions.LeftHorizontal)
@@ -596,7 +596,7 @@ public class DirectionChanger : MonoBehaviour {
 					posOffset = sidev; triggerOffset = upLeftTriggerOffset;
 					cameraTriggerOffset = new Vector3(0, -3, 0);
 					inclineTrigger = false;
-					diableCameraFollow = true;
+					disableCameraFollow = true;
 					nextDirection = Directions.ForwardHorizontal;
 				}
 				else if (i == 1 || forceDir == Directions.LeftVertical)
@@ -605,7 +605,7 @@ public class DirectionChanger : MonoBehaviour {
 					trigRot = new Vector3(90, -90, 0);
 					cameraTriggerOffset = new Vector3(0, -3, 0);
 					inclineTrigger = true;
-					diableCameraFollow = true;
+					disableCameraFollow = true;
 					_IsLeft = true;
 					nextDirection = Directions.LeftVertical;
 				}
@@ -616,7 +616,7 @@ public class DirectionChanger : MonoBehaviour {
 					posOffset = posOffsetv;
 					cameraTriggerOffset = new Vector3(0, -3, 0);
 					inclineTrigger = true;
-					diableCameraFollow = true;
+					disableCameraFollow = true;
 					nextDirection = Directions.RightVertical;
 				}
 				else if (i == 3 || forceDir == Directions.UpLeft)
@@ -652,7 +652,7 @@ public class DirectionChanger : MonoBehaviour {
 					trigRot = new Vector3(0, -90, 0);
 					posOffset = sidev; triggerOffset = upLeftTriggerOffset;
 					cameraTriggerOffset = new Vector3(0, -3, 0);
-					diableCameraFollow = true;
+					disableCameraFollow = true;
 					nextDirection = Directions.LeftHorizontal;
 				}
 				else if (i == 1 || forceDir == Directions.ForwardVertical)
@@ -661,7 +661,7 @@ public class DirectionChanger : MonoBehaviour {
 					trigRot = new Vector3(-90, 0, 0);
 					posOffset = posOffsetv;
 					inclineTrigger = true;
-					diableCameraFollow = false;
+					disableCameraFollow = false;
 					nextDirection = Directions.ForwardVertical;
 				}
 				else if (i == 2 || forceDir == Directions.UpForward)
@@ -705,7 +705,7 @@ public class DirectionChanger : MonoBehaviour {
 
     public bool DisableBackDirections;
 
-    public void GenereteSecondSide(int colsInARow)
+    public void GenerateSecondSide(int colsInARow)
     {
         _HasSecondSide = false;
         if (CanSpawnSecondSide && colsInARow > 2)

@@ -827,9 +827,9 @@ public class GameController : MonoBehaviour
         {
             isGameobjectsHidden = true;
             player.Hide();
-            if (Spawn.CurrnetContainer)
+            if (Spawn.CurrentContainer)
             {
-                Spawn.CurrnetContainer.SetActive(false);
+                Spawn.CurrentContainer.SetActive(false);
             }
             if (skinsContainer)
             {
@@ -860,9 +860,9 @@ public class GameController : MonoBehaviour
         {
             isGameobjectsHidden = false;
             player.Show();
-            if (Spawn.CurrnetContainer)
+            if (Spawn.CurrentContainer)
             {
-                Spawn.CurrnetContainer.SetActive(true);
+                Spawn.CurrentContainer.SetActive(true);
             }
             if (skinsContainer)
             {

@@ -87,8 +87,8 @@ public class CustomTrail : MonoBehaviour
 
         int count = sections.Count * 2;
 
-        bool recalcuate = vertices == null || (vertices.Length != count);
-        if (!recalcuate)
+        bool recalculate = vertices == null || (vertices.Length != count);
+        if (!recalculate)
         {
         }
         else

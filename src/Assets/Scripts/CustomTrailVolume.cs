@@ -44,8 +44,8 @@ public class CustomTrailVolume : CustomTrail
         }
         int count = sections.Count * 4;
 
-        bool recalcuate = vertices == null || (vertices.Length != count);
-        if (!recalcuate) { }
+        bool recalculate = vertices == null || (vertices.Length != count);
+        if (!recalculate) { }
         else
         {
             vertices = new Vector3[count];

@@ -138,7 +138,7 @@ public class Player : MonoBehaviour
     protected PlatformBase lastPlatform;
     float odometer;
     int lastSwipe;
-    protected float CurrentEraseingValue;
+    protected float CurrentErasingValue;
 
     public Vector3 debug_Velocity;
 
@@ -155,7 +155,7 @@ public class Player : MonoBehaviour
 
     bool prevImmortalState;
 
-    float lasHitTimer;
+    float lastHitTimer;
 
     public GameObject Visual
     {
@@ -213,18 +213,18 @@ public class Player : MonoBehaviour
 
     public void LoadAssets()
     {
-        string[] pathes = new string[2];
+        string[] paths = new string[2];
         if (ThemePath.Length > 0)
         {
-            pathes[0] = ThemePath;
+            paths[0] = ThemePath;
         }
 
         if (LevelPath.Length > 0)
         {
-            pathes[1] = LevelPath;
+            paths[1] = LevelPath;
         }
 
-        foreach (var path in pathes)
+        foreach (var path in paths)
         {
             var asset = AssetsBundleLoader.Instance.LoadLodedAsset(path) as GameObject;
             if (asset)
@@ -271,7 +271,7 @@ public class Player : MonoBehaviour
         if (Physics.Raycast(origin, floorDirection, out hit, 5, rowsLayer))
         {
             var pr = hit.collider.gameObject.GetComponent<PlatformsRow>();
-            lasHitTimer = 0f;
+            lastHitTimer = 0f;
             if (!currentRow)
             {
                 currentRow = pr;
@@ -309,8 +309,8 @@ public class Player : MonoBehaviour
             }
         }
 
-        lasHitTimer += Time.fixedDeltaTime;
-        if (!isNotMoving && isAlive && !Immmortal && lasHitTimer > 3)
+        lastHitTimer += Time.fixedDeltaTime;
+        if (!isNotMoving && isAlive && !Immmortal && lastHitTimer > 3)
         {
             Debug.LogError("off the level "+currentRow.ID);
             string evName = "OffTheLevel";
@@ -407,7 +407,7 @@ public class Player : MonoBehaviour
             anim.SetFloat("FlyingSpeed", FlightAnimationSpeed);
         }
 
-        lightningMask = LayerMask.GetMask(lightCullingLayers) + 1;
+        lightCullingMask = LayerMask.GetMask(lightCullingLayers) + 1;
 
         if (!LavaParticleSystem)
         {
@@ -443,11 +443,11 @@ public class Player : MonoBehaviour
             return;
         }
 
-        if (CurrentEraseingValue > 0 && LavaParticleSystem)
+        if (CurrentErasingValue > 0 && LavaParticleSystem)
         {
             Vector3 localPos = transform.InverseTransformPoint(lastPlatform.transform.position);
-            Vector3 eraseingFX_Pos = LavaParticleSystem.transform.localPosition;
-            LavaParticleSystem.transform.localPosition = new Vector3(eraseingFX_Pos.x, localPos.y + 0.205f, eraseingFX_Pos.z);
+            Vector3 erasingFX_Pos = LavaParticleSystem.transform.localPosition;
+            LavaParticleSystem.transform.localPosition = new Vector3(erasingFX_Pos.x, localPos.y + 0.205f, erasingFX_Pos.z);
         }
 
         if (isChangingDir && !IsTeleporting)
@@ -455,9 +455,9 @@ public class Player : MonoBehaviour
             float dist = (changeDirPlatform.transform.position - transform.position).magnitude;
             if (dist < 0.64f || dist > lastMagnitude)
             {
-                Vector3 direction = new Vector3(changeDirPlatform.transform.localPosition.x,
+                Vector3 platformLocalPos = new Vector3(changeDirPlatform.transform.localPosition.x,
                     initialYPos, changeDirPlatform.transform.localPosition.z);
-                rg.MovePosition(changeDirPlatform.parentRow.transform.TransformPoint(direction));
+                rg.MovePosition(changeDirPlatform.parentRow.transform.TransformPoint(platformLocalPos));
                 isChangingDir = false;
                 ChangeDirection(changeDirPlatform.PlayerChangeRot, changeDirPlatform.PlayerChangeDir, true);
 
@@ -580,7 +580,7 @@ public class Player : MonoBehaviour
 
             ApplyVisualQualitySettings();
 
-            playerLight.cullingMask = lightningMask;
+            playerLight.cullingMask = lightCullingMask;
         }
 
         if (forceDay)
@@ -743,7 +743,7 @@ public class Player : MonoBehaviour
         odometer = 0f;
         StopAllCoroutines();
 
-        CurrentEraseingValue = -1;
+        CurrentErasingValue = -1;
         JumpsLeft = 0;
         DirChanged = 0;
         IsTeleporting = false;
@@ -900,7 +900,7 @@ public class Player : MonoBehaviour
             WeatherEffect.OnPlayerStartMoving();
         }
 
-        lasHitTimer = 0;
+        lastHitTimer = 0;
     }
 
     public void RunMovingAnim()
@@ -1076,7 +1076,7 @@ public class Player : MonoBehaviour
 
         if (changeRow)
         {
-            col = currentRow.ChageRowCol;
+            col = currentRow.ChangeRowCol;
             ChangeDirection(changeRow.transform.rotation, changeRow.Direction);
             currentRow = changeRow;
             gameController.mainCamera.offset = changeRow.CameraOffset;
@@ -1277,7 +1277,7 @@ public class Player : MonoBehaviour
         }
 
         var pb = coll.GetComponent<PlatformBase>();
-        if (pb && !pb._ISRISEN && !isFalling && gameController.Spawn.SkipToLevelDirection <= 0)
+        if (pb && !pb.IsRisen && !isFalling && gameController.Spawn.SkipToLevelDirection <= 0)
         {
             Debug.LogError("Platform was not risen" + pb.name, pb);
         }
@@ -1605,14 +1605,14 @@ public class Player : MonoBehaviour
             return;
         }
 
-        if (CurrentEraseingValue < 0)
+        if (CurrentErasingValue < 0)
         {
-            CurrentEraseingValue = 0;
+            CurrentErasingValue = 0;
             ErasingEffectOn();
         }
 
-        CurrentEraseingValue += amount;
-        if (CurrentEraseingValue > PlatformEraser.MaxEraseValue)
+        CurrentErasingValue += amount;
+        if (CurrentErasingValue > PlatformEraser.MaxEraseValue)
         {
             if (!ShieldActivated)
             {
@@ -1633,10 +1633,10 @@ public class Player : MonoBehaviour
 
     public void EndErasing()
     {
-        if (CurrentEraseingValue < 0)
+        if (CurrentErasingValue < 0)
             return;
 
-        CurrentEraseingValue = -1;
+        CurrentErasingValue = -1;
         ErasingEffectOff();
         correctPos = true;
         Vector3 v = currentRow.transform.InverseTransformPoint(transform.position);
@@ -1723,7 +1723,7 @@ public class Player : MonoBehaviour
 
     public Transform TrailsContainer;
     string[] lightCullingLayers = new string[] { "Ground" };
-    private int lightningMask;
+    private int lightCullingMask;
 
     [NonSerialized]
     public bool DisableControl;

@@ -108,7 +108,7 @@ public class Generator : MonoBehaviour
 
     private int EmptyRowsLeft;
 
-    private int EmptyRowsGeneretedInARow;
+    private int EmptyRowsGeneratedInARow;
 
     public bool BecnchmarkMode;
 
@@ -268,7 +268,7 @@ public class Generator : MonoBehaviour
         CurrentBlockPlatformRow = null;
         currentBlockConfig = null;
         blockConfigRowIndex = -1;
-        EmptyRowsGeneretedInARow = 0;
+        EmptyRowsGeneratedInARow = 0;
         EmptyRowsLeft = 0;
         sumRow = 0;
         beginningBlockFlag = false;
@@ -311,12 +311,12 @@ public class Generator : MonoBehaviour
             currentBarriers[i] = -1;
         }
 
-        EmptyRowsGeneretedInARow = 0;
+        EmptyRowsGeneratedInARow = 0;
 
         IsLastBlockRow = false;
     }
 
-    public bool CanBeBarrieresGeneratedAfter()
+    public bool CanBeBarriersGeneratedAfter()
     {
         if (spawner.CurrentLevel)
         {
@@ -326,7 +326,7 @@ public class Generator : MonoBehaviour
             return spawner.SpawnedRowsInADirection > spawner.ColsCountChangeOffset;
     }
 
-    public bool CanBeBarrieresGeneratedBefore(int blockHeight = 1)
+    public bool CanBeBarriersGeneratedBefore(int blockHeight = 1)
     {
         if (spawner.CurrentLevel)
         {
@@ -359,7 +359,7 @@ public class Generator : MonoBehaviour
 
         if (bl != null)
         {
-            if (!CanBeBarrieresGeneratedAfter() || !CanBeBarrieresGeneratedBefore(bl.Height))
+            if (!CanBeBarriersGeneratedAfter() || !CanBeBarriersGeneratedBefore(bl.Height))
                 return;
 
             for (int i = 0; i < ColsInARow; i++)
@@ -394,11 +394,11 @@ public class Generator : MonoBehaviour
                 if (bc.platforms[ColsInARow - 2].isDisabled)
                     return;
 
-                int curEmptyGap = BeforeBlockEmptyGap - EmptyRowsGeneretedInARow;
+                int curEmptyGap = BeforeBlockEmptyGap - EmptyRowsGeneratedInARow;
                 if (curEmptyGap < 0)
                     curEmptyGap = 0;
 
-                if (!CanBeBarrieresGeneratedAfter() || !CanBeBarrieresGeneratedBefore(bc.GetHeight(ColsInARow - 2) + curEmptyGap) )
+                if (!CanBeBarriersGeneratedAfter() || !CanBeBarriersGeneratedBefore(bc.GetHeight(ColsInARow - 2) + curEmptyGap) )
                     return;
 
                 if (blockMod == 4)
@@ -507,7 +507,7 @@ public class Generator : MonoBehaviour
                 currentBlockConfig = null;
                 blockConfigRowIndex = -1;
                 if (AfterBlockEmptyGap > 0)
-                    EmptyRowsLeft = AfterBlockEmptyGap - EmptyRowsGeneretedInARow;
+                    EmptyRowsLeft = AfterBlockEmptyGap - EmptyRowsGeneratedInARow;
             }
         }
 
@@ -612,7 +612,7 @@ public class Generator : MonoBehaviour
             EmptyRowsLeft--;
             for(int k = 0; k < ColsInARow; k++)
                 sum[k] = 0;
-            EmptyRowsGeneretedInARow++;
+            EmptyRowsGeneratedInARow++;
             return;
         }
 
@@ -626,11 +626,11 @@ public class Generator : MonoBehaviour
             tryGenerateBlock();
 
         if (sumRow == 0)
-            EmptyRowsGeneretedInARow++;
+            EmptyRowsGeneratedInARow++;
         else
-            EmptyRowsGeneretedInARow = 0;
+            EmptyRowsGeneratedInARow = 0;
 
-        int i2 = getStartColIndex();
+        int col = getStartColIndex();
 
         int l = ColsInARow > 3 ? ColsInARow - 2 : ColsInARow - 1;
         int i = 0;
@@ -640,56 +640,56 @@ public class Generator : MonoBehaviour
 
         while (i++ < ColsInARow && sumRow < l)
         {
-            if ((i2 = i2 + 1) == ColsInARow)
+            if ((col = col + 1) == ColsInARow)
             {
-                i2 = 0;
+                col = 0;
             }
 
-            rowsSinceLastBarrier[i2]++;
+            rowsSinceLastBarrier[col]++;
 
-            if (lastRows[0][i2] > 0)
+            if (lastRows[0][col] > 0)
                 continue;
 
             float rnd = Randomizer.value;
 
-            if (sum[i2] > 0 || (rnd > BarrierProbability && (rowsSinceLastBarrier[i2] < directionChangeDistance / 4)))
+            if (sum[col] > 0 || (rnd > BarrierProbability && (rowsSinceLastBarrier[col] < directionChangeDistance / 4)))
             {
-                debugMessages[0][i2] = sum[i2] > 0 ? "1a " + sum[i2] : "1b";
+                debugMessages[0][col] = sum[col] > 0 ? "1a " + sum[col] : "1b";
                 continue;
             }
 
-            generatedInTheSameCol = lastGeneratedColIndex == i2 ? generatedInTheSameCol + 1 : 0;
+            generatedInTheSameCol = lastGeneratedColIndex == col ? generatedInTheSameCol + 1 : 0;
 
             if (generatedInTheSameCol >= 1 && i < ColsInARow)
             {
-                debugMessages[0][i2] = generatedInTheSameCol >= 1 ? "2a" : "2b";
+                debugMessages[0][col] = generatedInTheSameCol >= 1 ? "2a" : "2b";
                 continue;
             }
 
-            bool deadend = checkDeadend(1, i2);
+            bool deadend = checkDeadend(1, col);
 
             if (deadend)
             {
-                debugMessages[0][i2] = "DE";
+                debugMessages[0][col] = "DE";
                 continue;
             }
 
-            bool isFreeSpaceForTurn = checkFreeSpaceForTurn(0, i2);
+            bool isFreeSpaceForTurn = checkFreeSpaceForTurn(0, col);
 
             if (isFreeSpaceForTurn)
                 continue;
 
-            lastGeneratedColIndex = i2;
+            lastGeneratedColIndex = col;
             int barrierIndex = Randomizer.Range(0, barriers.Length);
-            currentBarriers[i2] = barrierIndex;
-            currentBarriersIndex[i2] = barriers[barrierIndex].Length - 1;                              
-            lastRows[0][i2] = barriers[barrierIndex][currentBarriersIndex[i2]];
+            currentBarriers[col] = barrierIndex;
+            currentBarriersIndex[col] = barriers[barrierIndex].Length - 1;                              
+            lastRows[0][col] = barriers[barrierIndex][currentBarriersIndex[col]];
             sumRow++;
-            EmptyRowsGeneretedInARow = 0;
-            sum[i2]++;
-            rowsSinceLastBarrier[i2] = 0;
+            EmptyRowsGeneratedInARow = 0;
+            sum[col]++;
+            rowsSinceLastBarrier[col] = 0;
 
-            debugMessages[0][i2] = "_" + sumRow;
+            debugMessages[0][col] = "_" + sumRow;
 
             if (sumRow == ColsInARow)
                 Debug.LogError("sumrow == cols " + sumRow);

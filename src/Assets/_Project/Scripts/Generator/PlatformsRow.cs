@@ -34,7 +34,7 @@ public class PlatformsRow : MonoBehaviour
     [NonSerialized]
     public PlatformsRow RightRow;
     [NonSerialized]
-    public int ChageRowCol;
+    public int ChangeRowCol;
     [NonSerialized]
     public bool NoTiledMove;
 

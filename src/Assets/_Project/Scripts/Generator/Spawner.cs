@@ -81,7 +81,7 @@ public class Spawner : MonoBehaviour
         }
     }
 
-    public GameObject CurrnetContainer
+    public GameObject CurrentContainer
     {
         get
         {
@@ -115,7 +115,7 @@ public class Spawner : MonoBehaviour
         Generator.directionChangeDistance = dirChanger.directionChangeDistance;
         Generator.Init();
         dirChanger.SetNewDirection(ColsInARow);
-        dirChanger.GenereteSecondSide(ColsInARow);
+        dirChanger.GenerateSecondSide(ColsInARow);
         SpawnedRowsInADirection = 0;
 
         cameraOffset = GameController.Instance.mainCamera.offset;
@@ -175,7 +175,7 @@ public class Spawner : MonoBehaviour
         bool levelEnded = level && level.Length > 0 && nextID >= level.Length;
         bool free = levelEnded || nextID < FreeRowsAtStart
             || SpawnedRowsInADirection < Generator.NoBarriersZoneAfterDirectionChange
-            || !Generator.CanBeBarrieresGeneratedAfter() || !Generator.CanBeBarrieresGeneratedBefore();
+            || !Generator.CanBeBarriersGeneratedAfter() || !Generator.CanBeBarriersGeneratedBefore();
 
         Generator.BarriersGenerate(free);
         if (free)
@@ -239,7 +239,7 @@ public class Spawner : MonoBehaviour
             int cols = block.blockDirChange.DirChangeNewColsCount > 0 ? block.blockDirChange.DirChangeNewColsCount : ColsInARow;
             ChangeDirection(block.blockDirChange.DirChangerNewDir, Mathf.Clamp(cols, 2, MaxColsInARow));
         }
-        else if (Generator.directionChangeDistance < DirectionChanger.MaxDirCangeDist && SpawnedRowsInADirection >= Generator.directionChangeDistance)
+        else if (Generator.directionChangeDistance < DirectionChanger.MaxDirChangeDist && SpawnedRowsInADirection >= Generator.directionChangeDistance)
         {
             ChangeDirection(Directions.None, ColsInARow);
         }
@@ -257,7 +257,7 @@ public class Spawner : MonoBehaviour
         row.CameraOffset = cameraOffset;
         row.Platforms = new PlatformBase[cols];
         row.nextRow = row.prevRow = row.LeftRow = row.RightRow = null;
-        row.ChageRowCol = 0;
+        row.ChangeRowCol = 0;
         row.NoTiledMove = false;
         row.collide.enabled = true;
         row.collide.center = new Vector3(0f, -platformHeight / 2f, 0f);
@@ -444,7 +444,7 @@ public class Spawner : MonoBehaviour
         Generator.DirectionChanged();
 
         dirChanger.SetNewDirection(ColsInARow);
-        dirChanger.GenereteSecondSide(ColsInARow);
+        dirChanger.GenerateSecondSide(ColsInARow);
     }
 
     // The old road of a dangerous turn ends in holes: the player had to leave it for the side road.
@@ -516,7 +516,7 @@ public class Spawner : MonoBehaviour
                 nearest = col;
             }
         }
-        from.ChageRowCol = nearest;
+        from.ChangeRowCol = nearest;
     }
 
     // A second road along this one (DirectionChanger's second side), reached by swiping past the edge.

@@ -26,7 +26,7 @@ public class PlatformBase : MonoBehaviour
     public float RiseDepth = 3f;
 
     [NonSerialized]
-    public bool _ISRISEN;
+    public bool IsRisen;
 
     private bool colliderIsTrigger;
     private float riseDuration;
@@ -46,7 +46,7 @@ public class PlatformBase : MonoBehaviour
         parentRow = row;
         TriggerPlayerChangeDir = false;
         RestictPlayerMove = false;
-        _ISRISEN = false;
+        IsRisen = false;
         riseLeft = -1f;
 
         if (PlatfromCollider)
@@ -61,7 +61,7 @@ public class PlatformBase : MonoBehaviour
     // Rise into place in this many seconds (0: at once).
     public void Rise(float duration)
     {
-        if (_ISRISEN)
+        if (IsRisen)
         {
             return;
         }
@@ -70,7 +70,7 @@ public class PlatformBase : MonoBehaviour
         {
             riseLeft = -1f;
             SetHeight(0f);
-            _ISRISEN = true;
+            IsRisen = true;
             return;
         }
 
