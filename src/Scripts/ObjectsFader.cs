@@ -7,7 +7,7 @@ public class ObjectsFader : MonoBehaviour
     public string[] FadeLayers = { "Default", "Ground" };
 
     private Renderer faded;
-    private Color fadedColor;
+    private Color originalColor;
 
     void LateUpdate()
     {
@@ -36,8 +36,8 @@ public class ObjectsFader : MonoBehaviour
         if (blocking && blocking.material != null)
         {
             faded = blocking;
-            fadedColor = blocking.material.color;
-            Color c = fadedColor;
+            originalColor = blocking.material.color;
+            Color c = originalColor;
             c.a = FadedAlpha;
             blocking.material.color = c;
         }
@@ -52,7 +52,7 @@ public class ObjectsFader : MonoBehaviour
     {
         if (faded && faded.material != null)
         {
-            faded.material.color = fadedColor;
+            faded.material.color = originalColor;
         }
         faded = null;
     }

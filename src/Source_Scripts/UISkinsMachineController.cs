@@ -11,12 +11,12 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
     public float Speed;
     private bool isRotating;
     private bool isStopping;
-    private float _tmpSpeed;
+    private float currentSpeed;
     public float deaccel;
     public float MinSpeed;
     public UnityEngine.GameObject UIContainer;
     public UnityEngine.GameObject PackagePrefab;
-    private Player choosenSkin;
+    private Player chosenSkin;
     public UnityEngine.GameObject[] lentas;
     private UnityEngine.Vector3 prevCameraPos;
     private UnityEngine.Quaternion prevCameraRot;
@@ -93,10 +93,10 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
         bool handled = false;
         if (isStopping)
         {
-            _tmpSpeed += -deaccel * UnityEngine.Time.deltaTime;
-            if (_tmpSpeed <= MinSpeed)
+            currentSpeed += -deaccel * UnityEngine.Time.deltaTime;
+            if (currentSpeed <= MinSpeed)
             {
-                _tmpSpeed = MinSpeed;
+                currentSpeed = MinSpeed;
             }
         }
         else if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
@@ -107,19 +107,19 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
         for (int i = 0; i < visibleSkins.Count; i++)
         {
             float prevSign = UnityEngine.Mathf.Sign(visibleSkins[i].transform.localPosition.x);
-            visibleSkins[i].transform.localPosition += UnityEngine.Vector3.left * _tmpSpeed * UnityEngine.Time.deltaTime;
-            if (isStopping && _tmpSpeed <= MinSpeed)
+            visibleSkins[i].transform.localPosition += UnityEngine.Vector3.left * currentSpeed * UnityEngine.Time.deltaTime;
+            if (isStopping && currentSpeed <= MinSpeed)
             {
                 float distance = UnityEngine.Mathf.Abs(visibleSkins[i].transform.localPosition.x);
                 if (distance <= 0.01f || prevSign != UnityEngine.Mathf.Sign(visibleSkins[i].transform.localPosition.x))
                 {
                     if (ForcedSkinIndex < 0 || i == ForcedSkinIndex)
                     {
-                        choosenSkin = visibleSkins[i];
-                        choosenSkin.transform.localPosition = new UnityEngine.Vector3(0f, choosenSkin.transform.localPosition.y, choosenSkin.transform.localPosition.z);
+                        chosenSkin = visibleSkins[i];
+                        chosenSkin.transform.localPosition = new UnityEngine.Vector3(0f, chosenSkin.transform.localPosition.y, chosenSkin.transform.localPosition.z);
                         isStopping = false;
                         isRotating = false;
-                        Claw.GrabSkin(choosenSkin.transform);
+                        Claw.GrabSkin(chosenSkin.transform);
                         SfxController.PlaySound(sfx_grab, null, true, false);
                         handled = true;
                     }
@@ -137,7 +137,7 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
 
         for (int i = 0; i < lentas.Length; i++)
         {
-            lentas[i].transform.localPosition += UnityEngine.Vector3.left * _tmpSpeed * UnityEngine.Time.deltaTime;
+            lentas[i].transform.localPosition += UnityEngine.Vector3.left * currentSpeed * UnityEngine.Time.deltaTime;
             if (lentas[i].transform.localPosition.x <= -8.5f)
             {
                 float overflow = lentas[i].transform.localPosition.x + 8.5f;
@@ -185,9 +185,9 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
         GameController.Instance.mainCamera.enabled = false;
         GameController.Instance.HideAllGameobjects();
 
-        System.Collections.Generic.List<Player> prefabs = GameController.Instance.skinsController.avaiblePrefabs;
-        int lockedCount = GameController.Instance.skinsController.AvaibleLockedSkinsCount;
-        bool showAllSkins = GameController.Instance.skinsController.avaiblePrefabs.Count == 0 || lockedCount == 0;
+        System.Collections.Generic.List<Player> prefabs = GameController.Instance.skinsController.availablePrefabs;
+        int lockedCount = GameController.Instance.skinsController.AvailableLockedSkinsCount;
+        bool showAllSkins = GameController.Instance.skinsController.availablePrefabs.Count == 0 || lockedCount == 0;
         int copiesCount = 5;
         if (lockedCount == 1)
         {
@@ -254,7 +254,7 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
         LastSkinIndex = visibleSkins.Count - 1;
         isStopping = false;
         isRotating = true;
-        _tmpSpeed = Speed;
+        currentSpeed = Speed;
         SfxController.PlaySound(sfx_loop, null, true, true);
         ForceSkinID = -1;
         skinRandom = GetComponent<SkinRandomizer>();
@@ -304,9 +304,9 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
         lentasContainer.gameObject.SetActive(false);
         skinsStrip.gameObject.SetActive(false);
         isRotating = false;
-        if (choosenSkin)
+        if (chosenSkin)
         {
-            UnityEngine.Object.Destroy(choosenSkin.gameObject);
+            UnityEngine.Object.Destroy(chosenSkin.gameObject);
         }
         Claw.gameObject.SetActive(false);
         uiController.uiSun.gameObject.SetActive(true);
@@ -346,7 +346,7 @@ public class UISkinsMachineController : UnityEngine.MonoBehaviour
         {
             GameSession.Instance.SetPlayerCompletedFirstLevel();
         }
-        Player skinPrefab = GameController.Instance.skinsController.FindSkinByID(choosenSkin.ID);
+        Player skinPrefab = GameController.Instance.skinsController.FindSkinByID(chosenSkin.ID);
         uiController.uiMenu.gameObject.SetActive(true);
         uiController.uiMenu.HideBoth();
         uiController.uiMenu.btns_top_left.gameObject.SetActive(true);

@@ -301,7 +301,7 @@ public class BonusesController : MonoBehaviour
 		wasShieldCrashed = false;
 
 		TimeScaleController.Instance.SetIngameTimescale(1f);
-		turnShiedOff(false);
+		turnShieldOff(false);
 
 		if (spawnedSnail) spawnedSnail.gameObject.SetActive(false);
 		if (spawnedShieldDeath) spawnedShieldDeath.gameObject.SetActive(false);
@@ -343,11 +343,11 @@ public class BonusesController : MonoBehaviour
 			SfxController.PlaySound(sfxShieldDeath, audioSrc);
 		}));
 
-		turnShiedOff(true);
+		turnShieldOff(true);
 		SfxController.PlaySound(sfxShieldCrash, audioSrc);
 	}
 
-	void turnShiedOff (bool withEffect=true)
+	void turnShieldOff (bool withEffect=true)
     {
 		// turn off effect if died
 		if (spawnedShield && spawnedShield.activeSelf)
@@ -404,7 +404,7 @@ public class BonusesController : MonoBehaviour
 			return;
 
 		uiShieldCountdown.transform.rotation = Camera.main.transform.rotation;
-		Vector3 screenPos = GameController.Instance.player.transform.TransformPoint(new Vector3(0, .6f, 0));
-		uiShieldCountdown.transform.position = screenPos;
+		Vector3 worldPos = GameController.Instance.player.transform.TransformPoint(new Vector3(0, .6f, 0));
+		uiShieldCountdown.transform.position = worldPos;
 	}
 }

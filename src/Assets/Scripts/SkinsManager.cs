@@ -13,7 +13,7 @@ public class SkinsManager : MonoBehaviour
     [NonSerialized]
     public List<Player> playerPrefabs;
     [NonSerialized]
-    public List<Player> avaiblePrefabs = new List<Player>();
+    public List<Player> availablePrefabs = new List<Player>();
     [NonSerialized]
     public List<Player> hiddenSkins = new List<Player>();
 
@@ -70,7 +70,7 @@ public class SkinsManager : MonoBehaviour
     int forcedLastPage = -1;
 
     public static int LastUnlockedPageIndex;
-    private int avaibleLockedSkinsCount;
+    private int availableLockedSkinsCount;
 
     public SkinsManager()
     {
@@ -86,11 +86,11 @@ public class SkinsManager : MonoBehaviour
         if (playerPrefabs != null && playerPrefabs.Count > 0) {
             return;
         }
-        proccessPlayerPrefabs(Resources.LoadAll<Player>("Skins"));
+        processPlayerPrefabs(Resources.LoadAll<Player>("Skins"));
         finishPlayerLoading();
 	}
 
-    private void proccessPlayerPrefabs(Player[] loadedPlayerPrefabs)
+    private void processPlayerPrefabs(Player[] loadedPlayerPrefabs)
     {
         var ids = new List<int>(loadedPlayerPrefabs.Length);
         if (playerPrefabs == null)
@@ -131,8 +131,8 @@ public class SkinsManager : MonoBehaviour
             loadedStripped.name = loadedStripped.name.Replace("(Clone)", string.Empty);
             loadedStripped.gameObject.hideFlags = HideFlags.HideInHierarchy;
 
-            int dublicateIndex = ids.IndexOf(loadedStripped.ID);
-            if (dublicateIndex >= 0)
+            int duplicateIndex = ids.IndexOf(loadedStripped.ID);
+            if (duplicateIndex >= 0)
             {
                 Debug.LogError("Player prefab ID dublicate found: " + loadedStripped.ID + " " + loadedStripped.name + " and " + playerPrefabs.Concat(hiddenSkins).First(p => p.ID == loadedStripped.ID && p != loadedStripped).name, loadedStripped.gameObject);
             }
@@ -174,13 +174,13 @@ public class SkinsManager : MonoBehaviour
     {
         if (IgnoreSkinLock)
         {
-            SaveUnlcokedSkinsIDs();
+            SaveUnlockedSkinsIDs();
         }
 
         GameController.Instance.CleanResources();// KOSTIL
 
         LoadSkinCrystals();
-        updateAvaibleSkinsList(false);
+        updateAvailableSkinsList(false);
     }
 
     public void devUnlockPage(int page)
@@ -189,7 +189,7 @@ public class SkinsManager : MonoBehaviour
             return;
 
         forcedLastPage = page;
-        updateAvaibleSkinsList(false);
+        updateAvailableSkinsList(false);
         Debug.LogWarning("dev unlock page " + page);
     }
 
@@ -216,14 +216,14 @@ public class SkinsManager : MonoBehaviour
     }
 
     /// <param name="fromCrystals">Show page unlock message if true</param>
-    void updateAvaibleSkinsList(bool fromCrystals = false)
+    void updateAvailableSkinsList(bool fromCrystals = false)
     {
         var oldUnlockedPages = new List<int>(UnlockedPages);
         LastUnlockedPageIndex = -1;
         
 	    if (PageUnlockCrystalsCount == null || PageUnlockCrystalsCount.Length == 0)
 	    {
-	        avaiblePrefabs = new List<Player>(playerPrefabs);
+	        availablePrefabs = new List<Player>(playerPrefabs);
 	        unlockAllPages();
             Debug.Log("PageUnlockCrystalsCount array is empty");
             return;
@@ -295,8 +295,8 @@ public class SkinsManager : MonoBehaviour
         }
 
 
-	    avaiblePrefabs.Clear();
-	    avaibleLockedSkinsCount = 0;
+	    availablePrefabs.Clear();
+	    availableLockedSkinsCount = 0;
 
         _firstLockedPageIndex = 0;
 	    for (int i = 0; i < actualPagesCount; i++)
@@ -314,10 +314,10 @@ public class SkinsManager : MonoBehaviour
             {
                 if (playerPrefabs[j].IsHidden) continue;
 
-                avaiblePrefabs.Add(playerPrefabs[j]);
+                availablePrefabs.Add(playerPrefabs[j]);
                 if (!playerPrefabs[j].IsUnlocked)
                 {
-                    avaibleLockedSkinsCount++;
+                    availableLockedSkinsCount++;
                 }
             }
 	    }
@@ -365,7 +365,7 @@ public class SkinsManager : MonoBehaviour
 
         if (totalCollectedCrystals != totCryBeforeSave)
         {
-            updateAvaibleSkinsList(true);
+            updateAvailableSkinsList(true);
         }
 	}
     
@@ -441,10 +441,10 @@ public class SkinsManager : MonoBehaviour
         }
 
         unlockedSkinIDs.Add(ID);
-        avaibleLockedSkinsCount--;
-        SaveUnlcokedSkinsIDs();
+        availableLockedSkinsCount--;
+        SaveUnlockedSkinsIDs();
         
-        updateAvaibleSkinsList();
+        updateAvailableSkinsList();
     }
 
     public void LockSkin(int ID)
@@ -456,12 +456,12 @@ public class SkinsManager : MonoBehaviour
 
         player.IsUnlocked = false;
         unlockedSkinIDs.Remove(ID);
-        SaveUnlcokedSkinsIDs();
+        SaveUnlockedSkinsIDs();
 
-        updateAvaibleSkinsList();
+        updateAvailableSkinsList();
     }
 
-    private void SaveUnlcokedSkinsIDs()
+    private void SaveUnlockedSkinsIDs()
     {
         PlayerPrefsX.SetIntArray("UnlockedSkins", unlockedSkinIDs.ToArray());
         PlayerPrefs.Save();
@@ -516,8 +516,8 @@ public class SkinsManager : MonoBehaviour
             }
         }
 
-        updateAvaibleSkinsList();
-        SaveUnlcokedSkinsIDs();
+        updateAvailableSkinsList();
+        SaveUnlockedSkinsIDs();
     }
 
     public int LockedSkinsCount
@@ -528,11 +528,11 @@ public class SkinsManager : MonoBehaviour
         }
     }
 
-    public int AvaibleLockedSkinsCount
+    public int AvailableLockedSkinsCount
     {
         get
         {
-            return avaibleLockedSkinsCount;
+            return availableLockedSkinsCount;
         }
     }
 
@@ -566,7 +566,7 @@ public class SkinsManager : MonoBehaviour
     {
         AssetsBundleLoader.Instance.LoadPlayers(() =>
         {
-            proccessPlayerPrefabs(AssetsBundleLoader.Instance.loadedPlayers.ToArray());
+            processPlayerPrefabs(AssetsBundleLoader.Instance.loadedPlayers.ToArray());
             finishPlayerLoading();
         });
     }

@@ -122,13 +122,13 @@ public class UIMenuController : MonoBehaviour
 
     void RequestPermission()
     {
-        if(isPermited)
+        if(isPermitted)
         {
             return;
         }
         if (UniAndroidPermission.IsPermitted(AndroidPermission.WRITE_EXTERNAL_STORAGE))
         {
-            isPermited = true;
+            isPermitted = true;
             return;
         }
 
@@ -142,12 +142,12 @@ public class UIMenuController : MonoBehaviour
         {
             //granted
             Debug.Log("WRITE_EXTERNAL_STORAGE is permitted NOW!!");
-            isPermited = true;
+            isPermitted = true;
         }, () =>
         {
             //DENIED
             Debug.Log("WRITE_EXTERNAL_STORAGE id NOT permitted...");
-            isPermited = true;
+            isPermitted = true;
         });
     }
 
@@ -370,7 +370,7 @@ public class UIMenuController : MonoBehaviour
                 uiCryFreemode.Init(GameSession.Instance.CurrentSkinPrefab);
             }
             UIController.Instance.lbl_TitleTimer.gameObject.SetActive(false);
-            if ((!GameSession.IsPlayingMainSkin && (!DailyMissionController.Instance.IsPlayingDailyMission || GameController.Instance.skinsController.LockedSkinsCount != 0)) || (GameSession.Instance.NeedsPickUpNewMainSkin && GameController.Instance.skinsController.AvaibleLockedSkinsCount > 0))
+            if ((!GameSession.IsPlayingMainSkin && (!DailyMissionController.Instance.IsPlayingDailyMission || GameController.Instance.skinsController.LockedSkinsCount != 0)) || (GameSession.Instance.NeedsPickUpNewMainSkin && GameController.Instance.skinsController.AvailableLockedSkinsCount > 0))
             {
                 btns_play_group.gameObject.SetActive(true);
                 btns_play_group_freemode.gameObject.SetActive(false);
@@ -552,7 +552,7 @@ public class UIMenuController : MonoBehaviour
 
             uiTimer.gameObject.SetActive(false);
 
-            if ((!GameSession.IsPlayingMainSkin && (!DailyMissionController.Instance.IsPlayingDailyMission || GameController.Instance.skinsController.LockedSkinsCount != 0)) || GameSession.Instance.SpecialOfferEnabled || (GameSession.Instance.NeedsPickUpNewMainSkin && GameController.Instance.skinsController.AvaibleLockedSkinsCount > 0)) 
+            if ((!GameSession.IsPlayingMainSkin && (!DailyMissionController.Instance.IsPlayingDailyMission || GameController.Instance.skinsController.LockedSkinsCount != 0)) || GameSession.Instance.SpecialOfferEnabled || (GameSession.Instance.NeedsPickUpNewMainSkin && GameController.Instance.skinsController.AvailableLockedSkinsCount > 0)) 
             {
                 btns_replay_group_freemode.gameObject.SetActive(false);
                 btns_replay_group.gameObject.SetActive(true);
@@ -864,7 +864,7 @@ public class UIMenuController : MonoBehaviour
         HideDevPanel();
     }
 
-    void OnVideoRewardAvailability(bool isAviable)
+    void OnVideoRewardAvailability(bool isAvailable)
     {
         if(!ShowAdsButton || GameSession.Instance.SpecialOfferEnabled)
         {
@@ -873,7 +873,7 @@ public class UIMenuController : MonoBehaviour
 
             if(GameSession.IsPlayingMainSkinLoop)
             {
-                if(((!isAviable && AdsController.HasInternetConnection) || GameSession.Instance.NeedsPickUpNewMainSkin || GameController.Instance.skinsController.AvaibleLockedSkinsCount == 0) && !GameSession.Instance.SpecialOfferEnabled)
+                if(((!isAvailable && AdsController.HasInternetConnection) || GameSession.Instance.NeedsPickUpNewMainSkin || GameController.Instance.skinsController.AvailableLockedSkinsCount == 0) && !GameSession.Instance.SpecialOfferEnabled)
                 {
                     btns_play_group_freemode.gameObject.SetActive(true);
                     btns_replay_group_freemode.gameObject.SetActive(true);
@@ -916,7 +916,7 @@ public class UIMenuController : MonoBehaviour
         }
 
         
-        if (!isAviable && AdsController.HasInternetConnection)
+        if (!isAvailable && AdsController.HasInternetConnection)
         {
             btn_addTime_main.gameObject.SetActive(true);
             btn_addTime_main.image.color = buttonAddTimeGreyColor;
@@ -961,7 +961,7 @@ public class UIMenuController : MonoBehaviour
             AnalyticsController.LogEvent(eventName, eventParamsDict);
             #endregion
             uiTimer.gameObject.SetActive(false);
-            if(GameController.Instance.skinsController.AvaibleLockedSkinsCount > 1)
+            if(GameController.Instance.skinsController.AvailableLockedSkinsCount > 1)
                 popup_skinSkip.Show(OnSkipSkinPopupClosed);
             else
                 UIController.Instance.ShowNoSkinsForPickPopup(OnSkipSkinPopupClosed);
@@ -969,7 +969,7 @@ public class UIMenuController : MonoBehaviour
         }
         else if(GameSession.IsPlayingMainSkin || (GameSession.Instance.NeedsPickUpNewMainSkin && GameController.Instance.skinsController.LockedSkinsCount > 0)) 
         {
-            if(GameController.Instance.skinsController.AvaibleLockedSkinsCount > 1)
+            if(GameController.Instance.skinsController.AvailableLockedSkinsCount > 1)
                 UIController.Instance.OnSkinsMachineClick();
             else
                 UIController.Instance.ShowNoSkinsForPickPopup(OnSkipSkinPopupClosed);
@@ -999,7 +999,7 @@ public class UIMenuController : MonoBehaviour
 
     Player freemodeSkin;
     private bool wasFreeSkinContainerEnabled;
-    private bool isPermited;
+    private bool isPermitted;
     public Transform freeModeSkinContainer;
     private bool ShowAdsButton;
 

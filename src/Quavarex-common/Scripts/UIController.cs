@@ -123,12 +123,12 @@ public class UIController : MonoBehaviour
     }
 
     private bool wasEscapePressed;
-    private float lastEscapePressTime;
+    private float timeSinceEscapePress;
     public float AndroidQuitDoubleBackDelay = 0.5f;
     public UIPanelCrystals PauseCrystalsPanel;
     private Player levelCompletePrefab;
     private float levelProgressTargetValue;
-    private bool tmpGamesessionNeedsPickNewSkinValue;
+    private bool needsPickUpNewMainSkin;
     private int LayerUILight;
     public GameObject ui_tutorial;
     public bool IsTutorialShown;
@@ -264,16 +264,16 @@ public class UIController : MonoBehaviour
         }
         if (wasEscapePressed)
         {
-            lastEscapePressTime += Time.unscaledDeltaTime;
-            if (lastEscapePressTime >= AndroidQuitDoubleBackDelay)
+            timeSinceEscapePress += Time.unscaledDeltaTime;
+            if (timeSinceEscapePress >= AndroidQuitDoubleBackDelay)
             {
-                lastEscapePressTime = 0f;
+                timeSinceEscapePress = 0f;
                 wasEscapePressed = false;
             }
         }
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            lastEscapePressTime = 0f;
+            timeSinceEscapePress = 0f;
 
             if (!uiLevelComplete.gameObject.activeInHierarchy &&
                 (UIPopup.LastOpenedPopup == null || !UIPopup.LastOpenedPopup.gameObject.activeInHierarchy))
@@ -630,7 +630,7 @@ public class UIController : MonoBehaviour
         this.UICanvas.renderMode = RenderMode.ScreenSpaceCamera;
         uiMenu.img_shading.gameObject.SetActive(false);
 
-        if (GameSession.IsPlayingMainSkin && !tmpGamesessionNeedsPickNewSkinValue)
+        if (GameSession.IsPlayingMainSkin && !needsPickUpNewMainSkin)
         {
             anim.Play(this.IngameToLevelComleteClip.name);
 
@@ -786,8 +786,8 @@ public class UIController : MonoBehaviour
     private void transitionMainToSkinsMachine()
     {
         //переход к выбору новой модели возможен только в случае, когда осталось более одного скина, или осталось больше дополнительной модели
-        if (GameSession.Instance.MainSkinPrefab == null || GameController.Instance.skinsController.AvaibleLockedSkinsCount > 1 ||
-            (GameSession.Instance.NeedsPickUpNewMainSkin && GameController.Instance.skinsController.AvaibleLockedSkinsCount == 1))
+        if (GameSession.Instance.MainSkinPrefab == null || GameController.Instance.skinsController.AvailableLockedSkinsCount > 1 ||
+            (GameSession.Instance.NeedsPickUpNewMainSkin && GameController.Instance.skinsController.AvailableLockedSkinsCount == 1))
         {
             setupMainToSkinsMachineBefore();
         }
@@ -883,7 +883,7 @@ public class UIController : MonoBehaviour
 
         if(DailyMissionController.Instance.IsPlayingDailyMission && !DailyMissionController.Instance.IsDailyAvaible)
         {
-            SwitchMenuTOMainSkin();
+            SwitchMenuToMainSkin();
         }
     }
 
@@ -1217,7 +1217,7 @@ public class UIController : MonoBehaviour
     /// </summary>
     public void ShowLevelCompleteScreen()
     {
-        tmpGamesessionNeedsPickNewSkinValue = GameSession.Instance.NeedsPickUpNewMainSkin;
+        needsPickUpNewMainSkin = GameSession.Instance.NeedsPickUpNewMainSkin;
         var callback = new StartTransitionCallback(this.transitionIngameToLevelComplete);
         if (!this.transitionsQueue.Contains(callback))
         {
@@ -1227,7 +1227,7 @@ public class UIController : MonoBehaviour
 
     public void ShowDailyCompleteScreen()
     {
-        tmpGamesessionNeedsPickNewSkinValue = GameSession.Instance.NeedsPickUpNewMainSkin;
+        needsPickUpNewMainSkin = GameSession.Instance.NeedsPickUpNewMainSkin;
         var callback = new StartTransitionCallback(this.transitionIngameToDailyComplete);
         if (!this.transitionsQueue.Contains(callback))
         {
@@ -1413,7 +1413,7 @@ public class UIController : MonoBehaviour
     /// <summary>
     /// Обрабатывает переключение с любого экрана на главное меню с возвращением активной модели
     /// </summary>
-    public void SwitchMenuTOMainSkin()
+    public void SwitchMenuToMainSkin()
     {
         gameController.ChangeSkin(GameSession.Instance.MainSkinPrefab, null, true, string.Empty);
 

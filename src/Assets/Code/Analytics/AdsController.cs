@@ -281,7 +281,7 @@ public class AdsController : MonoBehaviour
 	}
 	#endregion
 	
-	bool isPermited;
+	bool isPermitted;
 		
 	public static bool HasInternetConnection
     {
@@ -294,12 +294,12 @@ public class AdsController : MonoBehaviour
 	
 	public void RequestPermission()
 	{
-		if(isPermited) return;
+		if(isPermitted) return;
 		
 		Debug.Log("permission check");
 		if(UniAndroidPermission.IsPermitted(AndroidPermission.WRITE_EXTERNAL_STORAGE))
 		{
-			isPermited = true;
+			isPermitted = true;
 			return;		
 		}
 
@@ -312,12 +312,12 @@ public class AdsController : MonoBehaviour
 										() =>
 										{// Permission is granted.
 											Debug.Log("WRITE_EXTERNAL_STORAGE is permitted NOW!!");
-											isPermited = true;
+											isPermitted = true;
 										},
 										() =>
 										{// Permission is not granted.
 											Debug.Log("WRITE_EXTERNAL_STORAGE id NOT permitted...");
-											isPermited = true;
+											isPermitted = true;
 										}
 										 );		
 	}

@@ -27,7 +27,7 @@ public class UICollection : MonoBehaviour
 	private GameObject[]	pages;
 	private Player[]		skins;
 	private Image[]			pagination;
-	private Color deafultPaginationColor;
+	private Color defaultPaginationColor;
 
 	[Space(10)]
 	public Transform Container;
@@ -43,7 +43,7 @@ public class UICollection : MonoBehaviour
 	public UILockedPagePanel lockedPagePanelPrefab;
 	
 	// Unlocking skin
-	private bool isMovingUnlockigSkin = false;
+	private bool isMovingUnlockingSkin = false;
 	private Vector3 unlockStartPos;
 	private Vector3 unlockTargetPos;
 	private Vector3 unlockStartScale;
@@ -88,8 +88,8 @@ public class UICollection : MonoBehaviour
 			Vector3 pos = Vector3.zero;
 			pos.x = minXPos + i * (xDist * swipeSmoothFactor) - swipeCtrl.smoothValue * (swipeSmoothFactor * xDist);
 			pagination[i].transform.localScale = DefaultPaginationScale + Vector3.one * (1.0f - Mathf.Clamp(Mathf.Abs(i - swipeCtrl.smoothValue), 0.0f, 1.0f));
-			Color paginationColor = deafultPaginationColor;
-			paginationColor.a = deafultPaginationColor.a + ((1.0f - Mathf.Clamp(Mathf.Abs(i - swipeCtrl.smoothValue), 0.0f, 1.0f)) * 0.5f);
+			Color paginationColor = defaultPaginationColor;
+			paginationColor.a = defaultPaginationColor.a + ((1.0f - Mathf.Clamp(Mathf.Abs(i - swipeCtrl.smoothValue), 0.0f, 1.0f)) * 0.5f);
 			pagination[i].color = paginationColor;
 			pages[i].transform.localPosition = pos;
 		}
@@ -159,7 +159,7 @@ public class UICollection : MonoBehaviour
 			}
 		}
 
-		if (isMovingUnlockigSkin)
+		if (isMovingUnlockingSkin)
 		{
 			t += Time.deltaTime * unlockingSkinMoveSpeed;
 			unlockingSkin.transform.position = Vector3.Lerp(unlockStartPos, unlockTargetPos, t);
@@ -167,7 +167,7 @@ public class UICollection : MonoBehaviour
 			lockingSkin.transform.localScale = Vector3.Lerp(Vector3.one, Vector3.zero, t);
 			if (t >= 1)
 			{
-				isMovingUnlockigSkin = false;
+				isMovingUnlockingSkin = false;
 				unlockingSkin.transform.position = unlockTargetPos;
 				lockingSkin.transform.localScale = Vector3.zero;
 
@@ -367,7 +367,7 @@ public class UICollection : MonoBehaviour
 		initSkin = _initSkin;
 		initialized = true;
 
-		isMovingUnlockigSkin = isScalingBack = false;
+		isMovingUnlockingSkin = isScalingBack = false;
 
 		isSelected = false;
 		inactive = false;
@@ -385,7 +385,7 @@ public class UICollection : MonoBehaviour
 
 		var prefabs = GameController.Instance.skinsController.playerPrefabs;
 		skins = new Player[prefabs.Count];
-		Player firstAvaibleSkin = null;
+		Player initSkinView = null;
 		for (int i = 0; i < prefabs.Count; i++)
 		{
 			var prefab = prefabs[i];
@@ -399,7 +399,7 @@ public class UICollection : MonoBehaviour
 
 			if (player.ID == initSkin.ID)
 			{
-				firstAvaibleSkin = player;
+				initSkinView = player;
 			}
 		}
 
@@ -418,7 +418,7 @@ public class UICollection : MonoBehaviour
 		if (pagination == null)
 		{
 			pagination = new Image[pagesCount];
-			deafultPaginationColor = points.GetComponent<Image>().color;
+			defaultPaginationColor = points.GetComponent<Image>().color;
 		}
 		else
 		{
@@ -524,8 +524,8 @@ public class UICollection : MonoBehaviour
 		if (_isUnlocking)
 		{
 			swipeCtrl.enabled = false;
-			SelectedSkinContainer.transform.position = firstAvaibleSkin.transform.position;
-			firstAvaibleSkin.SwitchVisualMode(true, true);
+			SelectedSkinContainer.transform.position = initSkinView.transform.position;
+			initSkinView.SwitchVisualMode(true, true);
 
 			var unlockedSkin = UIController.Instance.uiLevelComplete.CurSkinView;
 
@@ -534,7 +534,7 @@ public class UICollection : MonoBehaviour
 
 
 			unlockedSkin.IsUnlocked = true;
-			firstAvaibleSkin.IsUnlocked = true;
+			initSkinView.IsUnlocked = true;
 
 			var savedRot = unlockedSkin.transform.rotation;
 			var unlockAnim = SelectedSkinContainer.GetComponent<Animator>();
@@ -544,14 +544,14 @@ public class UICollection : MonoBehaviour
 			SfxController.PlaySound(shakeSound);
 
 			unlockingSkin = unlockedSkin.transform;
-			lockingSkin = firstAvaibleSkin.transform;
+			lockingSkin = initSkinView.transform;
 			unlockingSkinCryPanel = lockingSkin.GetComponentInChildren<UIPanelCrystals>();
 			unlockingSkinCryPanel.transform.SetParent(pages[0].transform.parent);
 
 			t = 0.0f;
 
 			unlockStartPos = unlockingSkin.position;
-			unlockTargetPos = firstAvaibleSkin.transform.position;
+			unlockTargetPos = initSkinView.transform.position;
 
 			var cd = unlockingSkin.gameObject.AddComponent<ClickDetector>();
 			var unlockedSkinPrefab = GameController.Instance.skinsController.FindSkinByID(unlockedSkin.ID);
@@ -562,7 +562,7 @@ public class UICollection : MonoBehaviour
 				unlockedSkin.transform.rotation = savedRot;
 
 				unlockAnim.enabled = false;
-				isMovingUnlockigSkin = true;
+				isMovingUnlockingSkin = true;
 				unlockingSkin.transform.SetParent(lockingSkin.transform.parent,true);
 				unlockStartScale = unlockingSkin.transform.localScale;
 			}));
@@ -575,7 +575,7 @@ public class UICollection : MonoBehaviour
 		}
 	}
 
-	void InitSwipeControl(int statPos = 0)
+	void InitSwipeControl(int startPos = 0)
 	{
 		swipeCtrl.enabled = true;
 		swipeCtrl.allowInput = false;
@@ -587,8 +587,8 @@ public class UICollection : MonoBehaviour
 		swipeCtrl.clickEdgeToSwitch = false;
 		swipeCtrl.SetMouseRect(new Rect(0, Screen.height * 0.15f, Screen.width, Screen.height * 1.0f));
 		swipeCtrl.maxValue = pages.Length - 1;
-		swipeCtrl.currentValue = statPos;
-		swipeCtrl.startValue = statPos;
+		swipeCtrl.currentValue = startPos;
+		swipeCtrl.startValue = startPos;
 		swipeCtrl.partWidth = PageDistance;
 		swipeSmoothFactor = 1.0f / swipeCtrl.maxValue;
 		swipeCtrl.Setup();
@@ -777,7 +777,7 @@ public class UICollection : MonoBehaviour
 
 		if ((GameSession.Instance.NeedsPickUpNewMainSkin || GameSession.IsTimeLeft) && GameController.Instance.skinsController.LockedSkinsCount > 0 )
 		{
-			if (GameController.Instance.skinsController.AvaibleLockedSkinsCount > 1 || (GameSession.Instance.NeedsPickUpNewMainSkin && GameController.Instance.skinsController.AvaibleLockedSkinsCount == 1))
+			if (GameController.Instance.skinsController.AvailableLockedSkinsCount > 1 || (GameSession.Instance.NeedsPickUpNewMainSkin && GameController.Instance.skinsController.AvailableLockedSkinsCount == 1))
 			{
 				Unload();
 				gameObject.SetActive(false);

@@ -41,9 +41,9 @@ public class UINewSkin : MonoBehaviour
         OnVideoRewardAvailability(AdsController.Instance.IsRewardedVideoAviable());
         UIController.Instance.StartCoroutine(Timer.Start(0.25f, false, GameController.Instance.InitNotSoImportantStuff));
     }
-    private void OnVideoRewardAvailability(bool isAviable)
+    private void OnVideoRewardAvailability(bool isAvailable)
 	{
-		if(isAviable || !AdsController.HasInternetConnection) {
+		if(isAvailable || !AdsController.HasInternetConnection) {
 			play_ads.gameObject.SetActive(true);
 			play_noads.gameObject.SetActive(false);
 		}	else	{
@@ -71,7 +71,7 @@ public class UINewSkin : MonoBehaviour
         AnalyticsController.LogEvent(log, dict, false);
 
         UIController.Instance.uiMenu.uiTimer.gameObject.SetActive(false);
-        if (GameController.Instance.skinsController.AvaibleLockedSkinsCount > 1) {
+        if (GameController.Instance.skinsController.AvailableLockedSkinsCount > 1) {
 			popup_skinSkip.Show(OnSkipSkinPopupClosed);
         } else {
 			UIController.Instance.ShowNoSkinsForPickPopup(OnSkipSkinPopupClosed);

@@ -9,7 +9,7 @@ public class UIPanelCrystals : MonoBehaviour
 	public ParticleSystem psCrystal;
     private int waitingUnlocks;
     private int unlockedBefore;
-    private int unlocksStatIndex;
+    private int nextUnlockIndex;
     public bool NotifyEnabled;
     private System.Action callback;
     public AudioClip[] Sounds;
@@ -49,7 +49,7 @@ public class UIPanelCrystals : MonoBehaviour
 		unlockedBefore = (int)_skin.CollectedCrystalsMax - waitingUnlocks;
 		_skin.CollectedCrystalsBefore = _skin.CollectedCrystalsMax;
 
-        unlocksStatIndex = unlockedBefore;
+        nextUnlockIndex = unlockedBefore;
 
         for (int i = 0; i < SkinsManager.CrystalsCountPerLevel; ++i)
 		{
@@ -84,14 +84,14 @@ public class UIPanelCrystals : MonoBehaviour
 			return;
 		}
 
-        Crystals[unlocksStatIndex].GetComponent<Animator>().Play("CrystalUnlock", 0, 0f);
-        if(Sounds != null && Sounds.Length > unlocksStatIndex)
+        Crystals[nextUnlockIndex].GetComponent<Animator>().Play("CrystalUnlock", 0, 0f);
+        if(Sounds != null && Sounds.Length > nextUnlockIndex)
         {
-            SfxController.PlaySound(Sounds[unlocksStatIndex], audioSrc, true, false);
+            SfxController.PlaySound(Sounds[nextUnlockIndex], audioSrc, true, false);
         }
 
         waitingUnlocks--;
-        unlocksStatIndex++;
+        nextUnlockIndex++;
 	}
 
     public void PlayUnlockParticleEffect(int index)

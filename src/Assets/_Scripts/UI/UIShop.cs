@@ -54,7 +54,7 @@ public class UIShop : MonoBehaviour
 		OnAdsDisabled(AdsController.Instance.DisableInterstitials);
 
         AdsController.Instance.OnVideoRewardSuccess += RewardedVideoSuccess;
-        AdsController.Instance.OnVideoRewardAvailabilityChanged += videoRewardAvaibilityChanged;
+        AdsController.Instance.OnVideoRewardAvailabilityChanged += videoRewardAvailabilityChanged;
 
         BonusesController.OnBonusesQuantityChanged += updateQtys;
         updateQtys();
@@ -74,7 +74,7 @@ public class UIShop : MonoBehaviour
         dict.Add(AnalyticsParams.SCREEN, UIController.Instance.prevScreen);
         AnalyticsController.LogEvent(log, dict, false);
 
-        videoRewardAvaibilityChanged(AdsController.Instance.IsRewardedVideoAviable());
+        videoRewardAvailabilityChanged(AdsController.Instance.IsRewardedVideoAviable());
     }
 
     void updateQtys()
@@ -96,10 +96,10 @@ public class UIShop : MonoBehaviour
 
     }
 
-    private void videoRewardAvaibilityChanged(bool isAvaible)
+    private void videoRewardAvailabilityChanged(bool isAvailable)
     {
-        btn_ads_shield.interactable = isAvaible;
-        btn_ads_snail.interactable = isAvaible;
+        btn_ads_shield.interactable = isAvailable;
+        btn_ads_snail.interactable = isAvailable;
     }
 
 
@@ -113,7 +113,7 @@ public class UIShop : MonoBehaviour
 		
 		AdsController.Instance.OnInterstitialAdsDisabledChanged -= OnAdsDisabled;
         AdsController.Instance.OnVideoRewardSuccess -= RewardedVideoSuccess;
-        AdsController.Instance.OnVideoRewardAvailabilityChanged -= videoRewardAvaibilityChanged;
+        AdsController.Instance.OnVideoRewardAvailabilityChanged -= videoRewardAvailabilityChanged;
         BonusesController.OnBonusesQuantityChanged -= updateQtys;
     }
 
