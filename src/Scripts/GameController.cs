@@ -345,7 +345,7 @@ public class GameController : MonoBehaviour
                 {
                     LevelsCompletedCount++;
                 }
-                GamecenterController.Instance.ReportAchievment(player.AchievementIds, 100f);
+                GamecenterController.Instance.ReportAchievement(player.AchievementIds, 100f);
                 uiController.ShowLevelCompleteScreen();
                 session.LevelCompleted(coinsCollectCounterCnt, coinsCollectCounterPos);
                 skinsController.UnlockSkin(player.ID);

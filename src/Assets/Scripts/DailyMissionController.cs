@@ -128,7 +128,7 @@ public class DailyMissionController : MonoBehaviour
 		string notificationText = SmartLocalization.LanguageManager.Instance.GetTextValue("notification_text");
 		double secondsToEnd = (DailyEndTime - GameSession.NowTime()).TotalSeconds;
 		LocalNotificationsHelper.CancelLocalNotifications();
-		LocalNotificationsHelper.SheduleNotification(secondsToEnd, notificationText);
+		LocalNotificationsHelper.ScheduleNotification(secondsToEnd, notificationText);
 	}
 
 	void setRandomLevelIndex()

@@ -24,7 +24,7 @@ public class LocalNotificationsHelper
 
         foreach (var param in pending.ToArray())
         {
-            SheduleNotification(param.delay, param.text);
+            ScheduleNotification(param.delay, param.text);
             Debug.Log("Delayed notification scheduled " + param.text);
         }
         pending.Clear();
@@ -36,13 +36,13 @@ public class LocalNotificationsHelper
             List<LocalNotificationTemplate> allPendingEvents = AndroidNotificationManager.Instance.LoadPendingNotifications(true);
             Debug.Log( "CancelLocalNotifications: " + allPendingEvents.Count);
 
-            foreach(var i in allPendingEvents) {
-                AndroidNotificationManager.Instance.CancelLocalNotification(i.id, true);
+            foreach(var notification in allPendingEvents) {
+                AndroidNotificationManager.Instance.CancelLocalNotification(notification.id, true);
             }
 		}
     }
 
-    public static void SheduleNotification(double delay, string text)
+    public static void ScheduleNotification(double delay, string text)
     {
         if (!IsNotificationPermissionRequested)
         {

@@ -545,7 +545,7 @@ public class SkinsManager : MonoBehaviour
         }
 
         loadPath += skin.name.Replace("(Clone)", string.Empty).Trim();
-        var prefab = AssetsBundleLoader.Instance.LoadLodedAsset(loadPath) as GameObject;
+        var prefab = AssetsBundleLoader.Instance.LoadLoadedAsset(loadPath) as GameObject;
         if (!prefab)
         {
             Debug.LogWarning("TODO:ASDASD");

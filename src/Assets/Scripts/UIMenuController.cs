@@ -396,7 +396,7 @@ public class UIMenuController : MonoBehaviour
         btn_skinRoll.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
 
 
-        OnVideoRewardAvailability(AdsController.Instance.IsRewardedVideoAviable());
+        OnVideoRewardAvailability(AdsController.Instance.IsRewardedVideoAvailable());
 
         if (DailyMissionController.Instance.IsPlayingDailyMission)
         {
@@ -566,7 +566,7 @@ public class UIMenuController : MonoBehaviour
 
         btn_skinRoll_gameover.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
 
-        OnVideoRewardAvailability(AdsController.Instance.IsRewardedVideoAviable());
+        OnVideoRewardAvailability(AdsController.Instance.IsRewardedVideoAvailable());
 
         if (DailyMissionController.Instance.IsPlayingDailyMission)
         {
@@ -629,7 +629,7 @@ public class UIMenuController : MonoBehaviour
 
     public void OnAddTimeClick()
     {
-        if(!AdsController.Instance.IsRewardedVideoAviable())
+        if(!AdsController.Instance.IsRewardedVideoAvailable())
         {
             if(!AdsController.HasInternetConnection)
             {

@@ -141,7 +141,7 @@ public class PurchaseController : MonoBehaviour {
         if (unlockedSkin) {
             GameController.Instance.skinsController.UnlockSkin(unlockedSkin.ID);
 			StartCoroutine(Timer.Start (1, false, () => {
-				GamecenterController.Instance.ReportAchievment(unlockedSkin.AchievementIds, 100);
+				GamecenterController.Instance.ReportAchievement(unlockedSkin.AchievementIds, 100);
 			}));
             if (!restored) {
                 UIController.Instance.ShowLevelCompleteScreenAfterPurchase(unlockedSkin);   

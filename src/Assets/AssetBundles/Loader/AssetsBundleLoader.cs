@@ -133,35 +133,35 @@ public class AssetsBundleLoader : MonoBehaviour
             isInitialized = true;
         }
 
-    public UnityEngine.Object LoadLodedAsset(string path)
+    public UnityEngine.Object LoadLoadedAsset(string path)
     {
-        var go = Resources.Load<UnityEngine.Object>(path);
-        if (!go)
+        var asset = Resources.Load<UnityEngine.Object>(path);
+        if (!asset)
         {
             Resources.Load<UnityEngine.Object>(path);
         }
-        if (go)
+        if (asset)
         {
-            return go;
+            return asset;
         } else
         {
-            var tmp = path.Split('/');
-            if (tmp.Length == 0)
+            var pathParts = path.Split('/');
+            if (pathParts.Length == 0)
             {
                 Debug.LogError("LoadAsset: wrong path " + path);
                 return null;
             }
-            string fileName = tmp[tmp.Length - 1];
-            var lbs = string.Empty;
+            string fileName = pathParts[pathParts.Length - 1];
+            var abError = string.Empty;
     
-            var ass = AssetBundleManager.GetLoadedAssetBundle(bundleName, out lbs);
-            if (ass == null)
+            var loadedBundle = AssetBundleManager.GetLoadedAssetBundle(bundleName, out abError);
+            if (loadedBundle == null)
             {
-                Debug.LogError("Bundle was not loaded: " + lbs + path);
+                Debug.LogError("Bundle was not loaded: " + abError + path);
                 return null;
             }
 
-            return ass.m_AssetBundle.LoadAsset(fileName);
+            return loadedBundle.m_AssetBundle.LoadAsset(fileName);
         }
     }
 
@@ -207,23 +207,23 @@ public class LoadAssetOperation
 
     public IEnumerator Run(string assetBundleName, string path)
     {
-        var fromResoueces = Resources.Load<UnityEngine.Object>(path);
-        if (fromResoueces)
+        var fromResources = Resources.Load<UnityEngine.Object>(path);
+        if (fromResources)
         {
-            Debug.Log(fromResoueces.name+" was loaded from res folder");
-            result = fromResoueces;
+            Debug.Log(fromResources.name+" was loaded from res folder");
+            result = fromResources;
         }
         else
         {
-            var tmp = path.Split('/');
-            if (tmp.Length == 0)
+            var pathParts = path.Split('/');
+            if (pathParts.Length == 0)
             {
                 Debug.LogError("LoadAsset: wrong path " + path);
                 result = null;
             }
             else
             {
-                yield return AssetsBundleLoader.Instance.StartCoroutine(loadAsset(assetBundleName, tmp[tmp.Length - 1]));
+                yield return AssetsBundleLoader.Instance.StartCoroutine(loadAsset(assetBundleName, pathParts[pathParts.Length - 1]));
             }
         }
       

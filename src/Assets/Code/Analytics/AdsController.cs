@@ -5,7 +5,7 @@ public class AdsController : MonoBehaviour
 {		
 	public delegate void VideoRewardSuccessCallBackDelegate(RewardedVideoAction videoAction);
 	public delegate void VideoRewardClosedCallBackDelegate(RewardedVideoAction videoAction);	
-	public delegate void VideoRewardAvailabityChangedDelegate(bool isAviable);
+	public delegate void VideoRewardAvailabilityChangedDelegate(bool isAvailable);
 	public delegate void OnInterstitialAdsDisabledChangedDelegate(bool isDisabled);
 	public enum RewardedVideoAction
 	{
@@ -22,8 +22,8 @@ public class AdsController : MonoBehaviour
 	public int NoAdsDelayAfterNewPick = 30; //30 seconds after new pick
 				
 	public VideoRewardSuccessCallBackDelegate OnVideoRewardSuccess;
-	public VideoRewardClosedCallBackDelegate OnVideoRewardSuccessClosed;
-	public VideoRewardAvailabityChangedDelegate OnVideoRewardAvailabilityChanged;
+	public VideoRewardClosedCallBackDelegate OnVideoRewardClosed;
+	public VideoRewardAvailabilityChangedDelegate OnVideoRewardAvailabilityChanged;
 	public OnInterstitialAdsDisabledChangedDelegate OnInterstitialAdsDisabledChanged;
 	
 	string supersonicAppKey = @"YOUR_SUPERSONIC_APP_KEY";
@@ -32,7 +32,7 @@ public class AdsController : MonoBehaviour
 	
 	bool isInitialized = false;
 	RewardedVideoAction rewardedVideoAction;
-	float lastIntersticialShownTime;
+	float lastInterstitialShownTime;
 	
 	bool disableInterstitial;
 	
@@ -147,16 +147,16 @@ public class AdsController : MonoBehaviour
 		isFirstSession = true;				
 		if(PlayerPrefs.HasKey("AdsIsFirstSession"))
 		{			
-			EndFirstSesion();
+			EndFirstSession();
 		}
 		
 		disableInterstitial = PlayerPrefsX.GetBool("AdsDisableInterstitial", false);
 						
 		Supersonic.Agent.initInterstitial(supersonicAppKey, uniqueUserID);
-		lastIntersticialShownTime = Time.realtimeSinceStartup;		
+		lastInterstitialShownTime = Time.realtimeSinceStartup;		
 	}
 
-	void EndFirstSesion()
+	void EndFirstSession()
 	{
 		if(!isFirstSession) return;
 		
@@ -203,7 +203,7 @@ public class AdsController : MonoBehaviour
 
 	void InterstitialShowSuccessEvent()
 	{		
-		lastIntersticialShownTime = Time.realtimeSinceStartup;		
+		lastInterstitialShownTime = Time.realtimeSinceStartup;		
 	}
 	
 	void InterstitialShowFailEvent(SupersonicError error)
@@ -219,7 +219,7 @@ public class AdsController : MonoBehaviour
 			
 		UnPauseStuff();
 		
-		lastIntersticialShownTime = Time.realtimeSinceStartup;
+		lastInterstitialShownTime = Time.realtimeSinceStartup;
 	}
 
 	void InterstitialInitFailEvent(SupersonicError error)
@@ -247,13 +247,13 @@ public class AdsController : MonoBehaviour
 				" isMoreTimeButtonAboutToBeShown" + isMoreTimeButtonAboutToBeShown +
 				" isFirstSession = " + isFirstSession +
 				" disableInterstitial = " + disableInterstitial + 
-				" time = " + (Time.realtimeSinceStartup - lastIntersticialShownTime));
+				" time = " + (Time.realtimeSinceStartup - lastInterstitialShownTime));
 		
 		bool canShow = (Time.realtimeSinceStartup - newSkinPickTime) > NoAdsDelayAfterNewPick && 
 						isMoreTimeButtonAboutToBeShown == false &&
 						isFirstSession == false &&
 						disableInterstitial == false &&
-						Time.realtimeSinceStartup - lastIntersticialShownTime >= IntersticialDelay;
+						Time.realtimeSinceStartup - lastInterstitialShownTime >= IntersticialDelay;
 		if(!Application.isEditor)
 			Debug.Log("CanInterstitialBeShown? " + canShow);
 		
@@ -322,16 +322,16 @@ public class AdsController : MonoBehaviour
 										 );		
 	}
 		
-	public bool IsRewardedVideoAviable()
+	public bool IsRewardedVideoAvailable()
 	{
 		if(Application.isEditor) return true;
-		bool aviable = Supersonic.Agent.isRewardedVideoAvailable();
-		if(!aviable && HasInternetConnection && Time.realtimeSinceStartup > nextEventSendTime)
+		bool available = Supersonic.Agent.isRewardedVideoAvailable();
+		if(!available && HasInternetConnection && Time.realtimeSinceStartup > nextEventSendTime)
 		{
 			nextEventSendTime = Time.realtimeSinceStartup + 30f;
 			AnalyticsController.LogEvent(AnalyticsEvents.NO_VIDEO_CACHED);
 		}
-		return aviable && HasInternetConnection;
+		return available && HasInternetConnection;
 	}
 	
 	void OnApplicationPause(bool isPaused)
@@ -348,7 +348,7 @@ public class AdsController : MonoBehaviour
 		{
 			Supersonic.Agent.onResume();
 			
-			EndFirstSesion();
+			EndFirstSession();
 		}
 	}
 	
@@ -412,9 +412,9 @@ public class AdsController : MonoBehaviour
 		{
 			TriggerOnVideoRewardSuccessEvent();
 		}
-		if(OnVideoRewardSuccessClosed != null)
+		if(OnVideoRewardClosed != null)
 		{
-			OnVideoRewardSuccessClosed(rewardedVideoAction);	
+			OnVideoRewardClosed(rewardedVideoAction);	
 		}
 		
 		Screen.orientation = ScreenOrientation.Portrait;
@@ -424,7 +424,7 @@ public class AdsController : MonoBehaviour
 			 
 	void RewardedVideoAdRewardedEvent(SupersonicPlacement ssp)
 	{		
-		lastIntersticialShownTime = Time.realtimeSinceStartup;	
+		lastInterstitialShownTime = Time.realtimeSinceStartup;	
 		isRewardedVideoSucceed = true;
 		if(isRewardedVideoClosedClicked)
 		{
@@ -447,7 +447,7 @@ public class AdsController : MonoBehaviour
 			UnPauseStuff();
 			if(OnVideoRewardAvailabilityChanged != null)
 			{
-				OnVideoRewardAvailabilityChanged(IsRewardedVideoAviable());
+				OnVideoRewardAvailabilityChanged(IsRewardedVideoAvailable());
 			}
 		}
 	}

@@ -38,7 +38,7 @@ public class UINewSkin : MonoBehaviour
 		}
         AdsController.Instance.OnVideoRewardAvailabilityChanged -= OnVideoRewardAvailability;
         AdsController.Instance.OnVideoRewardAvailabilityChanged += OnVideoRewardAvailability;
-        OnVideoRewardAvailability(AdsController.Instance.IsRewardedVideoAviable());
+        OnVideoRewardAvailability(AdsController.Instance.IsRewardedVideoAvailable());
         UIController.Instance.StartCoroutine(Timer.Start(0.25f, false, GameController.Instance.InitNotSoImportantStuff));
     }
     private void OnVideoRewardAvailability(bool isAvailable)

@@ -40,7 +40,7 @@ public class UIPopupSkipSkin : UIPopup
         if (GameSession.Instance.SpecialOfferEnabled)  {
             RewardedVideoSuccess(AdsController.RewardedVideoAction.Skip);
         } else {
-            if (!AdsController.Instance.IsRewardedVideoAviable()) return;
+            if (!AdsController.Instance.IsRewardedVideoAvailable()) return;
             AdsController.Instance.ShowRewardedVideo(AdsController.RewardedVideoAction.Skip, true, true);
         }
     }
@@ -87,7 +87,7 @@ public class UIPopupSkipSkin : UIPopup
         }
 
         AdsController.Instance.OnVideoRewardAvailabilityChanged += initAdsAvailability;
-        initAdsAvailability(AdsController.Instance.IsRewardedVideoAviable());
+        initAdsAvailability(AdsController.Instance.IsRewardedVideoAvailable());
     }
 
     public void ShowNoWIFI()

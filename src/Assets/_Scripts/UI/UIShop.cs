@@ -74,7 +74,7 @@ public class UIShop : MonoBehaviour
         dict.Add(AnalyticsParams.SCREEN, UIController.Instance.prevScreen);
         AnalyticsController.LogEvent(log, dict, false);
 
-        videoRewardAvailabilityChanged(AdsController.Instance.IsRewardedVideoAviable());
+        videoRewardAvailabilityChanged(AdsController.Instance.IsRewardedVideoAvailable());
     }
 
     void updateQtys()

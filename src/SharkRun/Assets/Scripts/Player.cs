@@ -226,7 +226,7 @@ public class Player : MonoBehaviour
 
         foreach (var path in paths)
         {
-            var asset = AssetsBundleLoader.Instance.LoadLodedAsset(path) as GameObject;
+            var asset = AssetsBundleLoader.Instance.LoadLoadedAsset(path) as GameObject;
             if (asset)
             {
                 var theme = asset.GetComponent(typeof(Theme)) as Theme;

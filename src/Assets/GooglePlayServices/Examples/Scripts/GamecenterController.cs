@@ -48,8 +48,8 @@ public class GamecenterController : MonoBehaviour {
 		SubmitScoreAndroid (id.AndroidId, score);
 	}
 	
-	public void ReportAchievment(GamecenterIDs id, float progress) {		
-		ReportAchievmentAndroid (id.AndroidId, progress);
+	public void ReportAchievement(GamecenterIDs id, float progress) {		
+		ReportAchievementAndroid (id.AndroidId, progress);
 	}
 	
 	// ----------------------------------------
@@ -59,10 +59,10 @@ public class GamecenterController : MonoBehaviour {
 	void InitAndroid() {
 
 		GooglePlayManager.ActionAchievementUpdated -= OnAchievementUpdated;
-		GooglePlayManager.ActionScoreSubmited -= OnScoreSubmited;
+		GooglePlayManager.ActionScoreSubmited -= OnScoreSubmitted;
 		GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
 		GooglePlayManager.ActionAchievementUpdated += OnAchievementUpdated;
-		GooglePlayManager.ActionScoreSubmited += OnScoreSubmited;
+		GooglePlayManager.ActionScoreSubmited += OnScoreSubmitted;
 		GooglePlayConnection.ActionConnectionResultReceived += ActionConnectionResultReceived;
 		
 		if(GooglePlayConnection.Instance.IsConnected == false) {
@@ -77,7 +77,7 @@ public class GamecenterController : MonoBehaviour {
 			Debug.Log ("Google play services Connected!");
 
 			if(!isAchievementsLoaded) {
-				GooglePlayManager.ActionAchievementsLoaded += OnAchivmentsLoaded;
+				GooglePlayManager.ActionAchievementsLoaded += OnAchievementsLoaded;
 				GooglePlayManager.Instance.LoadAchievements ();
 			}
 
@@ -121,7 +121,7 @@ public class GamecenterController : MonoBehaviour {
 		}
 	}
 	
-	void ReportAchievmentAndroid (string id, float progress) {
+	void ReportAchievementAndroid (string id, float progress) {
 
         Debug.Log("ReportAchievmentAndroid " + id);
 
@@ -147,7 +147,7 @@ public class GamecenterController : MonoBehaviour {
 		Debug.Log ("Achievement Updated Id: " + Id + "\n status: " + response );		
 	}
 	
-	void OnScoreSubmited(GP_LeaderboardResult result) {
+	void OnScoreSubmitted(GP_LeaderboardResult result) {
 		
 
 		string LeaderBoardID = result.Leaderboard.Id;		
@@ -155,9 +155,9 @@ public class GamecenterController : MonoBehaviour {
 		Debug.Log ("Score Submit Result for leaderboard " + LeaderBoardID + " :" + res);		
 	}
 	
-	void OnAchivmentsLoaded(GooglePlayResult result) {
+	void OnAchievementsLoaded(GooglePlayResult result) {
 		
-		GooglePlayManager.ActionAchievementsLoaded -= OnAchivmentsLoaded;
+		GooglePlayManager.ActionAchievementsLoaded -= OnAchievementsLoaded;
 	
 		if (result.IsSucceeded) {
 			isAchievementsLoaded = true;
